@@ -1,0 +1,7 @@
+namespace Gallatia.Tools
+{
+    public class SelectionRectangleTool
+    {
+
+    }
+}
