@@ -432,6 +432,8 @@ namespace System.Windows.Controls
         public bool IsSelected { get; set; }
     }
 
+    public class Slider : RangeBase { }
+
     public class ProgressBar : RangeBase
     {
         public bool IsIndeterminate { get; set; }

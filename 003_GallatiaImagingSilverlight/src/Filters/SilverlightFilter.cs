@@ -1,10 +1,12 @@
+using System.Windows.Controls;
+using System.Windows.Media.Imaging;
 using Gallatia.Imaging.Core;
 using Gallatia.Imaging.FilterProperties;
 using Gallatia.Imaging.Filters;
 
 namespace Gallatia.Imaging.Silverlight.Filters
 {
-	public abstract class SilverlightFilter : BaseFilter
+	public abstract class SilverlightFilter : BaseFilter, IFilterPreview
 	{
 		public static bool IsWindowsPhone;
 		public bool HasUiThreadStepNotEncouraged;
@@ -45,6 +47,34 @@ namespace Gallatia.Imaging.Silverlight.Filters
 			}
 		}
 		private FilterUI _ui;
+
+		// Shows the filter's result for the image's picture in it; a control overlay filter has none.
+		public void StartPreview(Image previewImage)
+		{
+			StopPreview(previewImage);
+			WriteableBitmap source = previewImage.Source as WriteableBitmap;
+			if (source == null || this is ControlOverlayFilter)
+				return;
+			SilverlightBitmap bitmap = new SilverlightBitmap(new WriteableBitmap(source));
+			SilverlightBitmap result = new SilverlightBitmap(source.PixelWidth, source.PixelHeight);
+			UiThreadPreprocess(bitmap, result);
+			SilverlightBitmap preview = Apply(bitmap, result, (sender, percent, data) => false) as SilverlightBitmap;
+			if (preview == null)
+				return;
+			_previewSource = source;
+			_preview = preview.Bitmap;
+			previewImage.Source = _preview;
+		}
+
+		public void StopPreview(Image previewImage)
+		{
+			if (_preview != null && previewImage.Source == _preview)
+				previewImage.Source = _previewSource;
+			_preview = null;
+			_previewSource = null;
+		}
+		private WriteableBitmap _previewSource;
+		private WriteableBitmap _preview;
 
 	}
 }

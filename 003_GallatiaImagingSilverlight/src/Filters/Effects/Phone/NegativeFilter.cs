@@ -54,7 +54,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone {
 		}
 
 		public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progressCallback) {
-			DrawingHelper.Fill(result, (int)color);
+			DrawingHelper.Fill(result, (int)(color ^ 0x00FFFFFF));
 			return result;
 		}
 

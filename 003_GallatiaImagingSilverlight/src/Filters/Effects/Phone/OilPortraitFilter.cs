@@ -59,6 +59,11 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone {
 			set;
 		}
 
+		public override void ClearCache() {
+			base.ClearCache();
+			meanShift = null;
+		}
+
 		public override BitmapBase Apply(BitmapBase bitmap, BitmapBase result, ProgressHandler progressCallback) {
 			System.Array.Copy(bitmap.Pixels, result.Pixels, bitmap.Pixels.Length);
 			if (meanShift == null) {

@@ -69,6 +69,12 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
 
 
+        public override void ClearCache()
+        {
+            base.ClearCache();
+            clahe = null;
+        }
+
         public override BitmapBase Apply(BitmapBase bitmap, BitmapBase result, ProgressHandler progressCallback)
         {
             Array.Copy(bitmap.Pixels, result.Pixels, bitmap.Pixels.Length);

@@ -58,6 +58,13 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
         int[] _contrasted;
 
+        public override void ClearCache()
+        {
+            base.ClearCache();
+            _blurred = null;
+            _contrasted = null;
+        }
+
         public override BitmapBase Apply(BitmapBase bitmap, BitmapBase result, ProgressHandler progressCallback)
         {
             int l = bitmap.Pixels.Length;

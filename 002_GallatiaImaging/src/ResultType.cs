@@ -1,0 +1,12 @@
+namespace Gallatia.Imaging
+{
+    public enum ResultType
+    {
+        OK,
+        Cancel,
+        StartPreview,
+        StopPreview,
+        Ok = OK,
+        CancelButton = Cancel
+    }
+}
