@@ -3,4 +3,3 @@ namespace Gallatia.Imaging.Attributes { }
 namespace Gallatia.Imaging.Filters.Effects.Casual { }
 namespace Gallatia.Imaging.Gradients { }
 namespace Gallatia.Imaging.UndoTasks { }
-namespace Gallatia.Imaging.Silverlight.Filters.Transform { }

@@ -19,6 +19,7 @@ using System.Windows.Threading;
 using Gallatia.Brushes;
 using Gallatia.Imaging.Silverlight;
 using Gallatia.Imaging.Silverlight.Filters.Effects;
+using Gallatia.Imaging.Silverlight.Filters.Effects.Phone;
 using Gallatia.Imaging.Silverlight.Filters.Transform;
 using Gallatia.Imaging.Silverlight.Filters.Creations;
 using Gallatia.Imaging.Silverlight.FilterUIs;
@@ -1107,7 +1108,7 @@ namespace Gallatia
 
         private void btnInvertColors_Click(object sender, RoutedEventArgs e)
         {
-            FilterClicked(FilterStore.Get<InvertColorFilter>(), (UIElement)sender);
+            FilterClicked(FilterStore.Get<NegativeFilter>(), (UIElement)sender);
         }
 
         private void btnEdgeDetect_Click(object sender, RoutedEventArgs e)
@@ -1117,12 +1118,12 @@ namespace Gallatia
 
         private void btnPainting_Click(object sender, RoutedEventArgs e)
         {
-            FilterClicked(FilterStore.Get<PaintingFilter>(), (UIElement)sender);
+            FilterClicked(FilterStore.Get<OilPortraitFilter>(), (UIElement)sender);
         }
 
         private void btnLifelikeColors_Click(object sender, RoutedEventArgs e)
         {
-            FilterClicked(FilterStore.Get<LifelikeColorsFilter>(), (UIElement)sender);
+            FilterClicked(FilterStore.Get<LifeLikeColorsFilter>(), (UIElement)sender);
         }
         private void btnWave_Click(object sender, RoutedEventArgs e)
         {
@@ -1131,7 +1132,7 @@ namespace Gallatia
 
         private void btnHue_Click(object sender, RoutedEventArgs e)
         {
-            FilterClicked(FilterStore.Get<HueShiftFilter>(), (UIElement)sender);
+            FilterClicked(FilterStore.Get<HueRotateFilter>(), (UIElement)sender);
         }
 
         private void btnBlur_Click(object sender, RoutedEventArgs e)
@@ -1151,7 +1152,7 @@ namespace Gallatia
 
         private void btnBloom_Click(object sender, RoutedEventArgs e)
         {
-            FilterClicked(FilterStore.Get<BloomFilter>(), (UIElement)sender);
+            FilterClicked(FilterStore.Get<GlowFilter>(), (UIElement)sender);
         }
         private void btnEmboss_Click(object sender, RoutedEventArgs e)
         {
@@ -1188,7 +1189,7 @@ namespace Gallatia
         }
         private void btnBrightnessContrast_Click(object sender, RoutedEventArgs e)
         {
-            FilterClicked(FilterStore.Get<ContrastAdjustFilter>(), (UIElement)sender);
+            FilterClicked(FilterStore.Get<BcsegFilter>(), (UIElement)sender);
         }
 
         private void btnCrop_Click(object sender, RoutedEventArgs e)
@@ -1230,12 +1231,12 @@ namespace Gallatia
 
         private void btnOldPhoto_Click(object sender, RoutedEventArgs e)
         {
-            FilterClicked(FilterStore.Get<ForgottenPastFilter>(), (UIElement)sender);
+            FilterClicked(FilterStore.Get<OldPhotoFilter>(), (UIElement)sender);
         }
 
         private void btnWatercolor_Click(object sender, RoutedEventArgs e)
         {
-            FilterClicked(FilterStore.Get<WatercolorFilter>(), (UIElement)sender);
+            FilterClicked(FilterStore.Get<MedianFilter>(), (UIElement)sender);
         }
 
         private void btnBloodSkin_Click(object sender, RoutedEventArgs e)
@@ -1246,7 +1247,7 @@ namespace Gallatia
         }
         private void btnGloom_Click(object sender, RoutedEventArgs e)
         {
-            FilterClicked(FilterStore.Get<GloomFilter>(), (UIElement)sender);
+            FilterClicked(FilterStore.Get<DarkDreamFilter>(), (UIElement)sender);
         }
 
         private void btnBandedSwirl_Click(object sender, RoutedEventArgs e)
@@ -1261,7 +1262,7 @@ namespace Gallatia
 
         private void btnTint_Click(object sender, RoutedEventArgs e)
         {
-            FilterClicked(FilterStore.Get<TintFilter>(), (UIElement)sender);
+            FilterClicked(FilterStore.Get<ManagedTintFilter>(), (UIElement)sender);
         }
 
         private void btnPinch_Click(object sender, RoutedEventArgs e)

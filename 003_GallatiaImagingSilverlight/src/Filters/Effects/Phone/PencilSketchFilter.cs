@@ -19,6 +19,12 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             SetPropertyStorageAndInitValues(this);
         }
 
+        // The median and blur caches are sized and keyed by radius only: drop them for the new image.
+        public void Init(int width, int height)
+        {
+            ClearCache();
+        }
+
         public override bool MustReportProgress
         {
             get { return true;  }
