@@ -19,9 +19,6 @@ namespace System.Windows.Controls
         public Brush BorderBrush { get; set; }
         public Thickness BorderThickness { get; set; }
         public Thickness Padding { get; set; }
-        public double FontSize { get; set; } = 11;
-        public HorizontalAlignment HorizontalContentAlignment { get; set; }
-        public VerticalAlignment VerticalContentAlignment { get; set; }
 
         public bool Focus()
         {
@@ -157,7 +154,6 @@ namespace System.Windows.Controls
     {
         public RowDefinitionCollection RowDefinitions { get; } = new RowDefinitionCollection();
         public ColumnDefinitionCollection ColumnDefinitions { get; } = new ColumnDefinitionCollection();
-        public bool ShowGridLines { get; set; }
 
         public static int GetRow(FrameworkElement element) { return element.GetAttached("Grid.Row", 0); }
         public static void SetRow(FrameworkElement element, int value) { element.SetAttached("Grid.Row", value); }
@@ -236,7 +232,6 @@ namespace System.Windows.Controls
         public Brush Background { get; set; }
         public Brush BorderBrush { get; set; }
         public Thickness BorderThickness { get; set; }
-        public CornerRadius CornerRadius { get; set; }
         public Thickness Padding { get; set; }
 
         internal override IEnumerable<UIElement> VisualChildren { get { if (_child != null) yield return _child; } }
@@ -248,7 +243,6 @@ namespace System.Windows.Controls
         public string Text { get; set; } = "";
         public Brush Foreground { get; set; }
         public TextWrapping TextWrapping { get; set; } = TextWrapping.NoWrap;
-        public double FontSize { get; set; } = 11;
     }
 
     public class TextChangedEventArgs : RoutedEventArgs { }
@@ -268,16 +262,15 @@ namespace System.Windows.Controls
                     return;
                 _text = value;
                 if (TextChanged != null)
-                    TextChanged(this, new TextChangedEventArgs { OriginalSource = this });
+                    TextChanged(this, new TextChangedEventArgs());
             }
         }
 
         public bool IsReadOnly { get; set; }
         public TextWrapping TextWrapping { get; set; } = TextWrapping.NoWrap;
-        public string SelectedText { get; private set; } = "";
         public event TextChangedEventHandler TextChanged;
 
-        public void SelectAll() { SelectedText = _text; }
+        public void SelectAll() { }
     }
 
     public sealed class Image : FrameworkElement
@@ -314,7 +307,7 @@ namespace System.Windows.Controls
         private void Source_ImageOpened(object sender, RoutedEventArgs e)
         {
             if (ImageOpened != null)
-                ImageOpened(this, new RoutedEventArgs { OriginalSource = this });
+                ImageOpened(this, new RoutedEventArgs());
         }
 
         private void Source_ImageFailed(object sender, ExceptionRoutedEventArgs e)
@@ -407,23 +400,11 @@ namespace System.Windows.Controls
         }
     }
 
-    public class SelectionChangedEventArgs : RoutedEventArgs
-    {
-        public SelectionChangedEventArgs(System.Collections.IList removedItems, System.Collections.IList addedItems)
-        {
-            RemovedItems = removedItems;
-            AddedItems = addedItems;
-        }
-        public System.Collections.IList AddedItems { get; private set; }
-        public System.Collections.IList RemovedItems { get; private set; }
-    }
+    public class SelectionChangedEventArgs : RoutedEventArgs { }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
 
-    public class ComboBox : Selector
-    {
-        public bool IsDropDownOpen { get; set; }
-    }
+    public class ComboBox : Selector { }
 
     public class ComboBoxItem : ListBoxItem { }
 
@@ -496,7 +477,7 @@ namespace System.Windows.Controls.Primitives
         internal virtual void OnClick()
         {
             if (Click != null)
-                Click(this, new RoutedEventArgs { OriginalSource = this });
+                Click(this, new RoutedEventArgs());
         }
 
         internal override void OnMouseButton(bool down, MouseButtonEventArgs e)
@@ -523,11 +504,10 @@ namespace System.Windows.Controls.Primitives
                     OnChecked();
                 var handler = value == true ? Checked : value == false ? Unchecked : null;
                 if (handler != null)
-                    handler(this, new RoutedEventArgs { OriginalSource = this });
+                    handler(this, new RoutedEventArgs());
             }
         }
 
-        public bool IsThreeState { get; set; }
         public event RoutedEventHandler Checked;
         public event RoutedEventHandler Unchecked;
 
@@ -556,13 +536,11 @@ namespace System.Windows.Controls.Primitives
                     throw new ArgumentOutOfRangeException("value");
                 if (value == _selectedIndex)
                     return;
-                object old = SelectedItem;
                 _selectedIndex = value;
                 for (int i = 0; i < Items.Count; i++)
                     if (Items[i] is ListBoxItem) ((ListBoxItem)Items[i]).IsSelected = i == value;
                 if (SelectionChanged != null)
-                    SelectionChanged(this, new SelectionChangedEventArgs(old == null ? new object[0] : new[] { old },
-                                                                         value < 0 ? new object[0] : new[] { Items[value] }));
+                    SelectionChanged(this, new SelectionChangedEventArgs());
             }
         }
 
@@ -588,8 +566,6 @@ namespace System.Windows.Controls.Primitives
 
         public double Minimum { get; set; }
         public double Maximum { get; set; } = 1;
-        public double SmallChange { get; set; } = 0.1;
-        public double LargeChange { get; set; } = 1;
 
         public double Value
         {
@@ -616,69 +592,37 @@ namespace System.Windows.Controls.Primitives
         public double VerticalOffset { get; private set; }
     }
 
-    public class DragDeltaEventArgs : RoutedEventArgs
-    {
-        public DragDeltaEventArgs(double horizontalChange, double verticalChange) { HorizontalChange = horizontalChange; VerticalChange = verticalChange; }
-        public double HorizontalChange { get; private set; }
-        public double VerticalChange { get; private set; }
-    }
-
-    public class DragCompletedEventArgs : RoutedEventArgs
-    {
-        public DragCompletedEventArgs(double horizontalChange, double verticalChange, bool canceled)
-        {
-            HorizontalChange = horizontalChange; VerticalChange = verticalChange; Canceled = canceled;
-        }
-        public double HorizontalChange { get; private set; }
-        public double VerticalChange { get; private set; }
-        public bool Canceled { get; private set; }
-    }
+    public class DragCompletedEventArgs : RoutedEventArgs { }
 
     public delegate void DragStartedEventHandler(object sender, DragStartedEventArgs e);
-    public delegate void DragDeltaEventHandler(object sender, DragDeltaEventArgs e);
     public delegate void DragCompletedEventHandler(object sender, DragCompletedEventArgs e);
 
-    // Pressing the mouse on it starts a drag (with the mouse captured), moving reports deltas, releasing completes it.
+    // Pressing the mouse on it starts a drag (with the mouse captured), releasing completes it.
     public class Thumb : Control
     {
-        private Point _origin;
-        private Point _last;
-
-        public bool IsDragging { get; private set; }
+        private bool _isDragging;
         public event DragStartedEventHandler DragStarted;
-        public event DragDeltaEventHandler DragDelta;
         public event DragCompletedEventHandler DragCompleted;
 
         internal override void OnMouseButton(bool down, MouseButtonEventArgs e)
         {
-            if (down && !IsDragging && IsEnabled)
+            if (down && !_isDragging && IsEnabled)
             {
                 e.Handled = true;
                 CaptureMouse();
-                IsDragging = true;
-                _origin = _last = e.GetPosition(this);
+                _isDragging = true;
+                Point origin = e.GetPosition(this);
                 if (DragStarted != null)
-                    DragStarted(this, new DragStartedEventArgs(_origin.X, _origin.Y));
+                    DragStarted(this, new DragStartedEventArgs(origin.X, origin.Y));
             }
-            else if (!down && IsDragging)
+            else if (!down && _isDragging)
             {
                 e.Handled = true;
-                IsDragging = false;
+                _isDragging = false;
                 ReleaseMouseCapture();
-                Point p = e.GetPosition(this);
                 if (DragCompleted != null)
-                    DragCompleted(this, new DragCompletedEventArgs(p.X - _origin.X, p.Y - _origin.Y, false));
+                    DragCompleted(this, new DragCompletedEventArgs());
             }
-        }
-
-        internal override void OnMouseMove(MouseEventArgs e)
-        {
-            if (!IsDragging)
-                return;
-            Point p = e.GetPosition(this);
-            if (DragDelta != null)
-                DragDelta(this, new DragDeltaEventArgs(p.X - _last.X, p.Y - _last.Y));
-            _last = p;
         }
     }
 }

@@ -7,7 +7,7 @@ using System.Windows.Threading;
 
 namespace System.Windows.Input
 {
-    public enum Key { None = 0, Enter = 3, Escape = 8, Space = 9, Delete = 32, Unknown = 255 }
+    public enum Key { None = 0, Enter = 3 }
 
     public sealed class Cursor
     {
@@ -148,9 +148,8 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; ContentType = contentType; }
+        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; }
         public Stream Stream { get; private set; }
-        public string ContentType { get; private set; }
     }
 }
 
@@ -253,7 +252,6 @@ namespace System.Windows
             var e = new MouseEventArgs(position);
             for (UIElement el = Captured ?? element; el != null; el = el.VisualParent)
             {
-                el.OnMouseMove(e);
                 el.RaiseMouse("MouseMove", e);
             }
         }
@@ -281,9 +279,7 @@ namespace System.Windows
         public static void PressKey(UIElement element, Key key)
         {
             var e = new KeyEventArgs(key);
-            for (UIElement el = element; el != null && !el.RaiseKey(true, e); el = el.VisualParent) { }
-            e = new KeyEventArgs(key);
-            for (UIElement el = element; el != null && !el.RaiseKey(false, e); el = el.VisualParent) { }
+            for (UIElement el = element; el != null && !el.RaiseKey(e); el = el.VisualParent) { }
         }
 
         internal static void SetFocus(UIElement element)

@@ -140,7 +140,7 @@ namespace System.Windows.Media.Imaging
                 Dispatcher.BeginInvoke(() => Failed(e));
                 return;
             }
-            Dispatcher.BeginInvoke(() => { if (ImageOpened != null) ImageOpened(this, new RoutedEventArgs { OriginalSource = this }); });
+            Dispatcher.BeginInvoke(() => { if (ImageOpened != null) ImageOpened(this, new RoutedEventArgs()); });
         }
 
         private void Failed(Exception e)

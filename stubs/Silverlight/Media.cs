@@ -46,7 +46,6 @@ namespace System.Windows.Media
 {
     public enum Stretch { None, Fill, Uniform, UniformToFill }
     public enum PenLineCap { Flat, Square, Round, Triangle }
-    public enum FillRule { EvenOdd, Nonzero }
 
     public struct Color
     {
@@ -253,7 +252,6 @@ namespace System.Windows.Media
     {
         private readonly GeometryCollection _children = new GeometryCollection();
         public GeometryCollection Children { get { return _children; } }
-        public FillRule FillRule { get; set; }
 
         public override Rect Bounds
         {
@@ -280,7 +278,6 @@ namespace System.Windows.Shapes
         public double StrokeDashOffset { get; set; }
         public DoubleCollection StrokeDashArray { get; set; }
         public PenLineCap StrokeDashCap { get; set; }
-        public PenLineCap StrokeStartLineCap { get; set; }
         public PenLineCap StrokeEndLineCap { get; set; }
         public Stretch Stretch { get; set; }
     }
@@ -328,7 +325,6 @@ namespace System.Windows.Media.Animation
 
     public sealed class DoubleAnimation : Timeline
     {
-        public double? From { get; set; }
         public double? To { get; set; }
     }
 

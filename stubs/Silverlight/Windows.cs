@@ -87,15 +87,6 @@ namespace System.Windows
         public double Bottom { get; set; }
     }
 
-    public struct CornerRadius
-    {
-        public CornerRadius(double uniform) : this() { TopLeft = TopRight = BottomRight = BottomLeft = uniform; }
-        public double TopLeft { get; set; }
-        public double TopRight { get; set; }
-        public double BottomRight { get; set; }
-        public double BottomLeft { get; set; }
-    }
-
     public struct GridLength
     {
         public GridLength(double value) : this(value, GridUnitType.Pixel) { }
@@ -103,15 +94,13 @@ namespace System.Windows
         public double Value { get; private set; }
         public GridUnitType GridUnitType { get; private set; }
         public bool IsStar { get { return GridUnitType == GridUnitType.Star; } }
-        public bool IsAuto { get { return GridUnitType == GridUnitType.Auto; } }
         public static GridLength Auto { get { return new GridLength(1, GridUnitType.Auto); } }
     }
 
     public struct Duration
     {
-        public Duration(TimeSpan timeSpan) : this() { TimeSpan = timeSpan; HasTimeSpan = true; }
+        public Duration(TimeSpan timeSpan) : this() { TimeSpan = timeSpan; }
         public TimeSpan TimeSpan { get; private set; }
-        public bool HasTimeSpan { get; private set; }
     }
 
     public class PropertyPath
@@ -126,10 +115,7 @@ namespace System.Windows
         internal string Name { get; private set; }
     }
 
-    public class RoutedEventArgs : EventArgs
-    {
-        public object OriginalSource { get; internal set; }
-    }
+    public class RoutedEventArgs : EventArgs { }
 
     public class ExceptionRoutedEventArgs : RoutedEventArgs
     {
@@ -139,8 +125,7 @@ namespace System.Windows
 
     public class SizeChangedEventArgs : RoutedEventArgs
     {
-        internal SizeChangedEventArgs(Size previous, Size size) { PreviousSize = previous; NewSize = size; }
-        public Size PreviousSize { get; private set; }
+        internal SizeChangedEventArgs(Size size) { NewSize = size; }
         public Size NewSize { get; private set; }
     }
 
@@ -220,7 +205,6 @@ namespace System.Windows
         public event MouseButtonEventHandler MouseLeftButtonDown;
         public event MouseButtonEventHandler MouseLeftButtonUp;
         public event KeyEventHandler KeyDown;
-        public event KeyEventHandler KeyUp;
         public event RoutedEventHandler GotFocus;
         public event RoutedEventHandler LostFocus;
 
@@ -332,13 +316,11 @@ namespace System.Windows
         }
 
         internal virtual void OnMouseButton(bool down, MouseButtonEventArgs e) { }
-        internal virtual void OnMouseMove(MouseEventArgs e) { }
 
-        internal bool RaiseKey(bool down, KeyEventArgs e)
+        internal bool RaiseKey(KeyEventArgs e)
         {
-            var handler = down ? KeyDown : KeyUp;
-            if (handler != null)
-                handler(this, e);
+            if (KeyDown != null)
+                KeyDown(this, e);
             return e.Handled;
         }
 
@@ -346,7 +328,7 @@ namespace System.Windows
         {
             var handler = got ? GotFocus : LostFocus;
             if (handler != null)
-                handler(this, new RoutedEventArgs { OriginalSource = this });
+                handler(this, new RoutedEventArgs());
         }
     }
 
@@ -362,8 +344,6 @@ namespace System.Windows
 
         public double Width { get { return _width; } set { _width = value; SizeMayHaveChanged(); } }
         public double Height { get { return _height; } set { _height = value; SizeMayHaveChanged(); } }
-        public double MinWidth { get; set; }
-        public double MinHeight { get; set; }
         public Thickness Margin { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
@@ -371,7 +351,6 @@ namespace System.Windows
         public object Tag { get; set; }
         public Cursor Cursor { get; set; }
         public Style Style { get; set; }
-        public object DataContext { get; set; }
         public DependencyObject Parent { get { return VisualParent; } }
 
         public ResourceDictionary Resources
@@ -462,7 +441,7 @@ namespace System.Windows
         internal void RaiseLoaded()
         {
             if (Loaded != null)
-                Loaded(this, new RoutedEventArgs { OriginalSource = this });
+                Loaded(this, new RoutedEventArgs());
             if (_triggers == null)
                 return;
             foreach (var trigger in _triggers)
@@ -487,11 +466,9 @@ namespace System.Windows
             CollectChanges(this, changed);
             foreach (var fe in changed)
                 if (fe.SizeChanged != null)
-                    fe.SizeChanged(fe, new SizeChangedEventArgs(fe._previousSize, fe._reportedSize));
+                    fe.SizeChanged(fe, new SizeChangedEventArgs(fe._reportedSize));
             RaiseLayoutUpdated(this);
         }
-
-        private Size _previousSize;
 
         private static void CollectChanges(UIElement element, List<FrameworkElement> changed)
         {
@@ -501,7 +478,6 @@ namespace System.Windows
                 var size = new Size(fe.ActualWidth, fe.ActualHeight);
                 if (size.Width != fe._reportedSize.Width || size.Height != fe._reportedSize.Height)
                 {
-                    fe._previousSize = fe._reportedSize;
                     fe._reportedSize = size;
                     changed.Add(fe);
                 }

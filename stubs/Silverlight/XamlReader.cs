@@ -275,8 +275,6 @@ namespace System.Windows.Markup
                 double[] n = Numbers(value);
                 return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
-            if (type == typeof(CornerRadius))
-                return new CornerRadius(Numbers(value)[0]);
             if (type == typeof(GridLength))
             {
                 if (value == "Auto")
