@@ -148,3 +148,51 @@ namespace Gallatia.Tests
         }
     }
 }
+
+namespace Gallatia.Tests
+{
+    using System.Windows.Controls;
+    using System.Windows.Input;
+    using Gallatia.Imaging.Silverlight.Filters.Effects.Phone;
+
+    public class FilterDialogTests
+    {
+        [Fact]
+        public void TheDialogReportsAnEditedValueAndItsOkButton()
+        {
+            PluginHost.AttachUiThread();
+            var filter = new BlurFilter();
+            var ui = (FilterUI)filter.UserInterface;
+            var updates = new List<string>();
+            var results = new List<string>();
+            ui.UpdateProperty += (sender, name, value) => updates.Add(name + "=" + value);
+            ui.Result += (sender, result, dismissed) => results.Add(result + "," + dismissed);
+
+            var slider = ((Panel)ui.FindName("panelEditors")).Children.OfType<EditableSlider>().Single();
+            var text = (TextBox)slider.FindName("textValue");
+            PluginHost.TypeText(text, "7");
+            PluginHost.PressKey(text, Key.Enter);
+            PluginHost.Click((UIElement)ui.FindName("btnOk"));
+
+            Assert.Equal(new[] { "Radius=7" }, updates);
+            Assert.Equal(new[] { "OK,True" }, results);
+        }
+
+        [Fact]
+        public void PreviewShowsTheFilteredPictureAndStopPutsItBack()
+        {
+            PluginHost.AttachUiThread();
+            var original = FilterLibraryTests.MakePicture(32, 24).Bitmap;
+            var image = new Image { Source = original };
+            var filter = new VignetteFilter();
+
+            filter.StartPreview(image);
+            var shown = (System.Windows.Media.Imaging.WriteableBitmap)image.Source;
+            Assert.NotSame(original, shown);
+            Assert.Equal(FilterLibraryTests.Run(new VignetteFilter(), new SilverlightBitmap(original)).Pixels, shown.Pixels);
+
+            filter.StopPreview(image);
+            Assert.Same(original, image.Source);
+        }
+    }
+}
