@@ -50,6 +50,12 @@ namespace ApplyFilter
                 result = (SilverlightBitmap)filter.Apply(bitmap, result, null);
             }
 
+            if (result == null || result.Width == 0 || result.Height == 0)
+            {
+                Console.Error.WriteLine(filter.Name + " gave no picture with its default settings");
+                return 1;
+            }
+
             var info = new SKImageInfo(result.Width, result.Height, SKColorType.Bgra8888, SKAlphaType.Premul);
             var handle = GCHandle.Alloc(result.Pixels, GCHandleType.Pinned);
             try
