@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
-using System.Windows.Media;
 using Gallatia.Imaging.FilterProperties;
+using Gallatia.Imaging.Silverlight.Utilities;
 
 namespace Gallatia.Imaging.Filters
 {
@@ -72,7 +72,7 @@ namespace Gallatia.Imaging.Filters
 			}
 			if (attribute is ColorPropertyAttribute c)
 			{
-				value = ColorFromUint(c.DefaultValue);
+				value = ColorHelper.ColorFromUint(c.DefaultValue);
 				return new ColorFilterProperty(property, c);
 			}
 			if (attribute is PositionPropertyAttribute p)
@@ -90,7 +90,7 @@ namespace Gallatia.Imaging.Filters
 				var gradient = new List<GradientInfo>();
 				for (int i = 0; i < g.Offsets.Length; i++)
 				{
-					gradient.Add(new GradientInfo(g.Offsets[i], ColorFromUint(g.Colors[i])));
+					gradient.Add(new GradientInfo(g.Offsets[i], ColorHelper.ColorFromUint(g.Colors[i])));
 				}
 				value = gradient;
 				return new GradientFilterProperty(property, g);
@@ -98,11 +98,6 @@ namespace Gallatia.Imaging.Filters
 			var o = (OrientationPropertyAttribute)attribute;
 			value = o.DefaultValue;
 			return new OrientationFilterProperty(property, o);
-		}
-
-		private static Color ColorFromUint(uint argb)
-		{
-			return Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
 		}
 
 		public abstract string Name { get; }
