@@ -417,8 +417,10 @@ namespace Gallatia
             _currentFilterThread = null;
         }
 
-        public bool ProgressHandler(IUserInterface sender, float percentCompleted)
+        public bool ProgressHandler(IUserInterface sender, float percentCompleted, ProgressData data)
         {
+            if (sender == null) // A filter without a dialog has nothing to show the progress on
+                return _cancelCurrentFilter;
             if (_cancelCurrentFilter)
             {
                 Dispatcher.BeginInvoke(delegate

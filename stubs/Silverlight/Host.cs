@@ -198,8 +198,51 @@ namespace System.Windows
         private static UIElement _focused;
         internal static FrameworkElement Root;
 
-        // Makes the calling thread the UI thread.
-        public static void AttachUiThread() { Dispatcher.Ui.Thread = Thread.CurrentThread; }
+        private static int _busy;
+
+        // Makes the calling thread the UI thread; asynchronous work started on it (WebClient) completes on it.
+        public static void AttachUiThread()
+        {
+            Dispatcher.Ui.Thread = Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(new UiContext());
+        }
+
+        // Downloads and web requests under way.
+        public static bool IsBusy { get { return Volatile.Read(ref _busy) > 0; } }
+        internal static void WorkStarted() { Interlocked.Increment(ref _busy); }
+        internal static void WorkEnded() { Interlocked.Decrement(ref _busy); }
+
+        private sealed class UiContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { Dispatcher.Ui.BeginInvoke(() => d(state)); }
+            public override void OperationStarted() { WorkStarted(); }
+            public override void OperationCompleted() { WorkEnded(); }
+        }
+
+        // The shown element with that x:Name, else the shown button with that text; the last in the tree wins, so open dialogs come first.
+        public static FrameworkElement Find(string name)
+        {
+            FrameworkElement byName = null, byContent = null;
+            Find(Root, name, ref byName, ref byContent);
+            return byName ?? byContent;
+        }
+
+        private static void Find(UIElement element, string name, ref FrameworkElement byName, ref FrameworkElement byContent)
+        {
+            if (element.Visibility != Visibility.Visible)
+                return;
+            var fe = element as FrameworkElement;
+            if (fe != null && fe.Name == name)
+                byName = fe;
+            var button = element as Controls.Primitives.ButtonBase;
+            if (button != null && name.Equals(button.Content))
+                byContent = button;
+            foreach (var child in element.VisualChildren)
+                Find(child, name, ref byName, ref byContent);
+        }
+
+        // A point of an element in the root's coordinates.
+        public static Point PointOf(UIElement element, Point point) { return element.ToRoot().Transform(point); }
 
         // Starts the application: raises Startup and gives the root visual its size.
         public static void Start(Application app, double width, double height)

@@ -87,6 +87,7 @@ namespace System.Windows.Media.Imaging
                         Open(info.Stream);
                     return;
                 }
+                PluginHost.WorkStarted();
                 Task.Run(() => Download(value));
             }
         }
@@ -127,6 +128,7 @@ namespace System.Windows.Media.Imaging
             {
                 Dispatcher.BeginInvoke(() => Failed(e));
             }
+            Dispatcher.BeginInvoke(PluginHost.WorkEnded);
         }
 
         private void Open(Stream stream)

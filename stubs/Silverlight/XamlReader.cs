@@ -316,6 +316,8 @@ namespace System.Windows.Markup
                 return typeof(Cursors).GetProperty(value).GetValue(null);
             if (type == typeof(Uri))
                 return new Uri(value, UriKind.RelativeOrAbsolute);
+            if (type == typeof(Type))
+                return ResolveType(XName.Get(value, Presentation), context.Root.GetType().Assembly);
             throw new InvalidOperationException("Cannot convert \"" + value + "\" to " + type);
         }
     }

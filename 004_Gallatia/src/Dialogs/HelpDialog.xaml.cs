@@ -22,7 +22,7 @@ namespace Gallatia.Dialogs
         {
             if (Result != null)
             {
-                Result(this, ResultType.Ok, true);
+                Result(this, ResultType.OK, true);
             }
         }
 

@@ -1,6 +1,6 @@
 /*
  * New-image dialog that shows a size chooser and reports the user's choice through the Result
- * event. OK raises Ok, and both the Cancel button and ClickCancel raise CancelButton, always with
+ * event. OK raises OK, and both the Cancel button and ClickCancel raise Cancel, always with
  * true as the last argument. The dialog never reads the chosen size itself; that is left to
  * whoever handles Result.
  */
@@ -29,7 +29,7 @@ namespace Gallatia.Dialogs
         {
             if (Result != null)
             {
-                Result(this, ResultType.Ok, true);
+                Result(this, ResultType.OK, true);
             }
         }
 
@@ -37,7 +37,7 @@ namespace Gallatia.Dialogs
         {
             if (Result != null)
             {
-                Result(this, ResultType.CancelButton, true);
+                Result(this, ResultType.Cancel, true);
             }
         }
 
@@ -59,7 +59,7 @@ namespace Gallatia.Dialogs
         {
             if (Result != null)
             {
-                Result(this, ResultType.CancelButton, true);
+                Result(this, ResultType.Cancel, true);
             }
         }
 

@@ -12,7 +12,7 @@ namespace Gallatia.Tools
 
 		protected override Adorners.CursorType CursorWhenSelected
 		{
-			get { return Adorners.CursorType.Selection; }
+			get { return Adorners.CursorType.SelectionBrush; }
 		}
 
 		public override void Selected(Adorners.ICursor cursor)

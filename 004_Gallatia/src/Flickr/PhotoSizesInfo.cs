@@ -1,0 +1,9 @@
+namespace Gallatia.Flickr
+{
+    public class PhotoSizesInfo
+    {
+        public string ErrorMessage;
+        public PhotoSizeInfo LargeSize;
+        public PhotoSizeInfo OriginalSize;
+    }
+}

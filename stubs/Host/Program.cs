@@ -1,0 +1,128 @@
+// Stand-in for the browser page and the Silverlight plug-in that load the program, and for its user:
+// starts the local site, points the page's address (and the HTTP proxy) at it, starts the App on the
+// UI thread, then delivers the actions read from standard input, one a line, and prints what shows.
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media.Imaging;
+
+namespace GallatiaHost
+{
+    public static class Program
+    {
+        public static int Main()
+        {
+            string site = GallatiaSite.LocalSite.Start(int.Parse(Environment.GetEnvironmentVariable("GALLATIA_SITE_PORT") ?? "0"));
+            if (Environment.GetEnvironmentVariable("GALLATIA_SITE_URL") == null)
+                Environment.SetEnvironmentVariable("GALLATIA_SITE_URL", site + "/gallatia/Default.aspx");
+            // Flickr's hosts, which the program names, are reached through this proxy (the local site by default).
+            var proxy = new WebProxy(Environment.GetEnvironmentVariable("GALLATIA_PROXY") ?? site);
+            HttpClient.DefaultProxy = proxy;
+            WebRequest.DefaultWebProxy = proxy;
+
+            string[] size = (Environment.GetEnvironmentVariable("GALLATIA_WINDOW") ?? "1024x768").Split('x');
+            PluginHost.Start(new Gallatia.App(), double.Parse(size[0]), double.Parse(size[1]));
+            Wait();
+            Report("start");
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                if (line.Trim().Length == 0)
+                    continue;
+                try
+                {
+                    Act(line.Trim().Split(' '));
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("error: " + e.Message);
+                }
+                Report(line.Trim());
+            }
+            return 0;
+        }
+
+        private static void Act(string[] words)
+        {
+            if (words[0] == "wait")
+            {
+                Wait();
+                return;
+            }
+            FrameworkElement element = PluginHost.Find(words[1]);
+            if (element == null)
+                throw new ArgumentException("no element " + words[1]);
+            string rest = string.Join(" ", words.Skip(2));
+            switch (words[0])
+            {
+                case "click":
+                    PluginHost.Click(element);
+                    break;
+                case "set":
+                    if (element is TextBox)
+                        PluginHost.TypeText((TextBox)element, rest);
+                    else if (element is Selector)
+                        ((Selector)element).SelectedIndex = int.Parse(rest);
+                    else
+                        element.GetType().GetProperty("Value").SetValue(element, double.Parse(rest));
+                    break;
+                case "key":
+                    PluginHost.PressKey(element, (Key)Enum.Parse(typeof(Key), rest));
+                    break;
+                case "down":
+                case "move":
+                case "up":
+                    Point p = PluginHost.PointOf(element, new Point(double.Parse(words[2]), double.Parse(words[3])));
+                    if (words[0] == "down")
+                    {
+                        PluginHost.MouseEnter(element, p);
+                        PluginHost.MouseDown(element, p);
+                    }
+                    else if (words[0] == "move")
+                        PluginHost.MouseMove(element, p);
+                    else
+                        PluginHost.MouseUp(element, p);
+                    break;
+                default:
+                    throw new ArgumentException("unknown action " + words[0]);
+            }
+            PluginHost.DoEvents();
+        }
+
+        // Runs the UI thread until the downloads, web requests and the running filter have ended.
+        private static void Wait()
+        {
+            FieldInfo filterThread = typeof(Gallatia.MainPage).GetField("_currentFilterThread", BindingFlags.NonPublic | BindingFlags.Instance);
+            object page = Application.Current.RootVisual;
+            Func<bool> ended = () => !PluginHost.IsBusy && filterThread.GetValue(page) == null;
+            do
+            {
+                PluginHost.RunUntil(ended, TimeSpan.FromMinutes(2));
+                PluginHost.DoEvents();
+            }
+            while (!ended());
+        }
+
+        private static void Report(string action)
+        {
+            var picture = ((Image)PluginHost.Find("imgMain")).Source as BitmapSource;
+            var dialogs = ((Panel)PluginHost.Find("panelDialogs")).Children.Concat(((Panel)PluginHost.Find("panelFullscreenDialogs")).Children);
+            Console.WriteLine("> " + action);
+            Console.WriteLine("  status: " + (PluginHost.Find("ctlStatus") != null ? ((TextBox)PluginHost.Find("textMessage")).Text : "(none)"));
+            Console.WriteLine("  dialog: " + string.Join(", ", dialogs.Select(d => d.GetType().Name)));
+            foreach (string name in new[] { "textSearching", "textImages", "textFromTo", "textInfo", "textAuthor" })
+            {
+                var text = PluginHost.Find(name) as TextBlock;
+                if (text != null && !string.IsNullOrEmpty(text.Text))
+                    Console.WriteLine("  " + name + ": " + text.Text);
+            }
+            Console.WriteLine("  picture: " + (picture == null ? "none" : picture.PixelWidth + " x " + picture.PixelHeight));
+        }
+    }
+}
