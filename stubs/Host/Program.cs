@@ -55,9 +55,11 @@ namespace GallatiaHost
                 Wait();
                 return;
             }
-            FrameworkElement element = PluginHost.Find(words[1]);
+            // A button's text may hold spaces: click takes the rest of the line.
+            string name = words[0] == "click" ? string.Join(" ", words.Skip(1)) : words[1];
+            FrameworkElement element = PluginHost.Find(name);
             if (element == null)
-                throw new ArgumentException("no element " + words[1]);
+                throw new ArgumentException("no element " + name);
             string rest = string.Join(" ", words.Skip(2));
             switch (words[0])
             {
