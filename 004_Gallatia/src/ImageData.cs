@@ -87,7 +87,7 @@ namespace Gallatia
 
         public void CommitIfNeeded()
         {
-            if (!_isDirty || _drawDepth > 0)
+            if (!_isDirty)
                 return;
 
             AddHistory(new HistoryItem());
@@ -107,7 +107,7 @@ namespace Gallatia
             AddHistory(new HistoryItem() { Title = filter.Name });
             if (filter.ChangesImageDimensions)
             {
-                _commitSurface = new SilverlightBitmap(result.Bitmap);
+                _commitSurface = result;
                 _previewSurface = CopyOf(_commitSurface);
                 _isDirty = false;
             }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using Gallatia.Brushes;
 using Gallatia.Imaging;
+using Gallatia.Imaging.Silverlight.Utilities;
 using ImageTools;
 using ImageTools.IO;
 
@@ -15,11 +16,7 @@ namespace Gallatia.Utilities
     {
         public static void Fill(this WriteableBitmap bitmap, int argb)
         {
-            int[] pixels = bitmap.Pixels;
-            for (int i = 0; i < pixels.Length; i++)
-            {
-                pixels[i] = argb;
-            }
+            DrawingHelper.Fill(bitmap.Pixels, argb);
             bitmap.Invalidate();
         }
 
