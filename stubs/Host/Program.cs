@@ -16,18 +16,12 @@ namespace GallatiaHost
 {
     public static class Program
     {
+        private static string _site;
+
         public static int Main()
         {
-            string site = GallatiaSite.LocalSite.Start(int.Parse(Environment.GetEnvironmentVariable("GALLATIA_SITE_PORT") ?? "0"));
-            if (Environment.GetEnvironmentVariable("GALLATIA_SITE_URL") == null)
-                Environment.SetEnvironmentVariable("GALLATIA_SITE_URL", site + "/gallatia/Default.aspx");
-            // Flickr's hosts, which the program names, are reached through this proxy (the local site by default).
-            var proxy = new WebProxy(Environment.GetEnvironmentVariable("GALLATIA_PROXY") ?? site);
-            HttpClient.DefaultProxy = proxy;
-            WebRequest.DefaultWebProxy = proxy;
-
             string[] size = (Environment.GetEnvironmentVariable("GALLATIA_WINDOW") ?? "1024x768").Split('x');
-            PluginHost.Start(new Gallatia.App(), double.Parse(size[0]), double.Parse(size[1]));
+            Start(double.Parse(size[0]), double.Parse(size[1]));
             Wait();
             Report("start");
             string line;
@@ -97,18 +91,41 @@ namespace GallatiaHost
             PluginHost.DoEvents();
         }
 
-        // Runs the UI thread until the downloads, web requests and the running filter have ended.
+        // Starts the local site (once), points the page's address and the proxy at it, and starts the App.
+        public static void Start(double width, double height)
+        {
+            if (_site == null)
+            {
+                _site = GallatiaSite.LocalSite.Start(int.Parse(Environment.GetEnvironmentVariable("GALLATIA_SITE_PORT") ?? "0"));
+                if (Environment.GetEnvironmentVariable("GALLATIA_SITE_URL") == null)
+                    Environment.SetEnvironmentVariable("GALLATIA_SITE_URL", _site + "/gallatia/Default.aspx");
+                // Flickr's hosts, which the program names, are reached through this proxy (the local site by default).
+                var proxy = new WebProxy(Environment.GetEnvironmentVariable("GALLATIA_PROXY") ?? _site);
+                HttpClient.DefaultProxy = proxy;
+                WebRequest.DefaultWebProxy = proxy;
+            }
+            PluginHost.Start(new Gallatia.App(), width, height);
+        }
+
         private static void Wait()
+        {
+            while (!Wait(TimeSpan.FromMinutes(2))) { }
+        }
+
+        // Runs the UI thread until the downloads, web requests and the running filter have ended; false on time-out.
+        public static bool Wait(TimeSpan timeout)
         {
             FieldInfo filterThread = typeof(Gallatia.MainPage).GetField("_currentFilterThread", BindingFlags.NonPublic | BindingFlags.Instance);
             object page = Application.Current.RootVisual;
             Func<bool> ended = () => !PluginHost.IsBusy && filterThread.GetValue(page) == null;
             do
             {
-                PluginHost.RunUntil(ended, TimeSpan.FromMinutes(2));
+                if (!PluginHost.RunUntil(ended, timeout))
+                    return false;
                 PluginHost.DoEvents();
             }
             while (!ended());
+            return true;
         }
 
         private static void Report(string action)

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
@@ -22,36 +20,18 @@ namespace Gallatia.Tests
     // The program as the App starts it, with the local site, driven by user input through the stand-in.
     public class AppTests
     {
-        private static readonly string Site = GallatiaSite.LocalSite.Start(0);
-
-        static AppTests()
-        {
-            Environment.SetEnvironmentVariable("GALLATIA_SITE_URL", Site + "/gallatia/Default.aspx");
-            var proxy = new WebProxy(Site);
-            HttpClient.DefaultProxy = proxy;
-            WebRequest.DefaultWebProxy = proxy;
-        }
-
+        // The program as the host starts it (local site, page address and proxy pointed at it).
         internal static MainPage Start(double height = 768)
         {
-            var app = new App();
-            PluginHost.Start(app, 1024, height);
+            GallatiaHost.Program.Start(1024, height);
             Wait();
-            return (MainPage)app.RootVisual;
+            return (MainPage)Application.Current.RootVisual;
         }
 
         // Runs the UI thread until the downloads, web requests and the running filter have ended.
         internal static void Wait()
         {
-            FieldInfo thread = typeof(MainPage).GetField("_currentFilterThread", BindingFlags.NonPublic | BindingFlags.Instance);
-            object page = Application.Current.RootVisual;
-            Func<bool> ended = () => !PluginHost.IsBusy && thread.GetValue(page) == null;
-            do
-            {
-                Assert.True(PluginHost.RunUntil(ended, TimeSpan.FromMinutes(1)));
-                PluginHost.DoEvents();
-            }
-            while (!ended());
+            Assert.True(GallatiaHost.Program.Wait(TimeSpan.FromMinutes(1)));
         }
 
         internal static T Find<T>(string name) where T : class
