@@ -64,6 +64,16 @@ namespace Gallatia.Tests
             return tool;
         }
 
+        // The selection brush drawn across the middle of the picture.
+        private static SelectionBrushTool SelectAcross(ImageData image)
+        {
+            var tool = new SelectionBrushTool();
+            tool.SetImage(image);
+            tool.Selected(Cursor());
+            Drag(tool, Line(20, 45, 100, 45, 4));
+            return tool;
+        }
+
         private static int Changed(ImageData image)
         {
             return image.PreviewSurface.Pixels.Count(p => p != White);
@@ -118,7 +128,8 @@ namespace Gallatia.Tests
                 pixels[i] = unchecked((int)0xFF0000FF);
             BrushTool sketch = SelectBrush(smeared, BrushType.Sketch, Red);
             Assert.True(((HistoryBrush)sketch.GetCurrentBrush()).Smear);
-            Drag(sketch, Line(20, 80, 100, 10, 12));
+            ((HistoryBrush)sketch.GetCurrentBrush()).Hardness = 255;
+            Drag(sketch, Line(20, 80, 100, 10, 24));
             Assert.DoesNotContain(pixels, p => ((p >> 16) & 0xFF) > (p & 0xFF) + 20);
             Assert.Contains(pixels.Skip(pixels.Length / 2), p => p != White && (p & 0xFF) > ((p >> 16) & 0xFF) + 20);
 
@@ -159,10 +170,7 @@ namespace Gallatia.Tests
         public void TheSelectionBrushAddsToAndRemovesFromTheMask()
         {
             ImageData image = WhiteImage();
-            var tool = new SelectionBrushTool();
-            tool.SetImage(image);
-            tool.Selected(Cursor());
-            Drag(tool, Line(20, 45, 100, 45, 4));
+            SelectionBrushTool tool = SelectAcross(image);
             Selection selection = image.Selection;
             Assert.Equal(SelectionType.OpacityMask, selection.Type);
             Func<int, int, int> alpha = (x, y) => (selection.OpacityMask.Pixels[y * 120 + x] >> 24) & 0xFF;
@@ -188,10 +196,7 @@ namespace Gallatia.Tests
         public void AFilterAppliedWithASelectionChangesOnlyTheSelectedArea()
         {
             ImageData image = WhiteImage();
-            var tool = new SelectionBrushTool();
-            tool.SetImage(image);
-            tool.Selected(Cursor());
-            Drag(tool, Line(20, 45, 100, 45, 4));
+            SelectAcross(image);
             image.ApplyFilter(new NegativeFilter(), null);
             int[] pixels = image.CommitSurface.Pixels;
             Assert.Equal(unchecked((int)0xFF000000), pixels[45 * 120 + 60]);
