@@ -1,5 +1,5 @@
 /*
- * A filter's dialog: one editor per visible parameter (a position is moved with the host's point
+ * A filter's dialog: one editor per visible parameter, named by its property (a position is moved with the host's point
  * adorner instead), OK, Cancel and a preview switch. Edits are reported through UpdateProperty;
  * the filter itself is changed by the host.
  */
@@ -100,6 +100,7 @@ namespace Gallatia.Imaging.Silverlight
         {
             if (caption != null)
                 panelEditors.Children.Add(new TextBlock { Text = caption });
+            editor.Name = name;
             panelEditors.Children.Add(editor);
             _editors[name] = editor;
         }

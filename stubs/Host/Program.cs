@@ -42,7 +42,8 @@ namespace GallatiaHost
             return 0;
         }
 
-        private static void Act(string[] words)
+        // One action, as its line's words.
+        public static void Act(string[] words)
         {
             if (words[0] == "wait")
             {
@@ -74,16 +75,18 @@ namespace GallatiaHost
                 case "down":
                 case "move":
                 case "up":
+                    // The point is NAME's; the input goes to the innermost shown element under it and bubbles from there.
                     Point p = PluginHost.PointOf(element, new Point(double.Parse(words[2]), double.Parse(words[3])));
+                    UIElement target = PluginHost.HitTest(element, p);
                     if (words[0] == "down")
                     {
-                        PluginHost.MouseEnter(element, p);
-                        PluginHost.MouseDown(element, p);
+                        PluginHost.MouseEnter(target, p);
+                        PluginHost.MouseDown(target, p);
                     }
                     else if (words[0] == "move")
-                        PluginHost.MouseMove(element, p);
+                        PluginHost.MouseMove(target, p);
                     else
-                        PluginHost.MouseUp(element, p);
+                        PluginHost.MouseUp(target, p);
                     break;
                 default:
                     throw new ArgumentException("unknown action " + words[0]);
@@ -112,12 +115,13 @@ namespace GallatiaHost
             while (!Wait(TimeSpan.FromMinutes(2))) { }
         }
 
-        // Runs the UI thread until the downloads, web requests and the running filter have ended; false on time-out.
+        // Runs the UI thread until the downloads, web requests and the running filter have ended and the page's
+        // deferred updates (a picked colour, an edited filter parameter) are applied; false on time-out.
         public static bool Wait(TimeSpan timeout)
         {
             FieldInfo filterThread = typeof(Gallatia.MainPage).GetField("_currentFilterThread", BindingFlags.NonPublic | BindingFlags.Instance);
             object page = Application.Current.RootVisual;
-            Func<bool> ended = () => !PluginHost.IsBusy && filterThread.GetValue(page) == null;
+            Func<bool> ended = () => !PluginHost.IsBusy && filterThread.GetValue(page) == null && Gallatia.Globals.DeferredWork.Count == 0;
             do
             {
                 if (!PluginHost.RunUntil(ended, timeout))

@@ -241,6 +241,28 @@ namespace System.Windows
                 Find(child, name, ref byName, ref byContent);
         }
 
+        // The innermost shown element under a point (in the root's coordinates) within an element, the topmost first; else the element itself.
+        public static UIElement HitTest(UIElement within, Point position)
+        {
+            return Hit(within, position) ?? within;
+        }
+
+        private static UIElement Hit(UIElement element, Point position)
+        {
+            if (element.Visibility != Visibility.Visible || !element.IsHitTestVisible)
+                return null;
+            var children = new List<UIElement>(element.VisualChildren);
+            for (int i = children.Count - 1; i >= 0; i--)
+            {
+                UIElement hit = Hit(children[i], position);
+                if (hit != null)
+                    return hit;
+            }
+            var fe = element as FrameworkElement;
+            Point p = element.ToRoot().Inverted().Transform(position);
+            return fe != null && p.X >= 0 && p.Y >= 0 && p.X < fe.ActualWidth && p.Y < fe.ActualHeight ? element : null;
+        }
+
         // A point of an element in the root's coordinates.
         public static Point PointOf(UIElement element, Point point) { return element.ToRoot().Transform(point); }
 

@@ -306,10 +306,28 @@ namespace Gallatia.Tests
                 PluginHost.MouseDown(part, p);
                 PluginHost.MouseUp(part, p);
             }
-            PluginHost.RunUntil(() => AvailableTools.Brush.GetCurrentBrush().Color.Equals(picker.Color), TimeSpan.FromSeconds(5));
+            Wait();
             Assert.Equal(picker.Color, AvailableTools.Brush.GetCurrentBrush().Color);
             Color c = picker.Color;
             Assert.True(c.R > c.G && c.R > c.B, c.ToString());
+        }
+
+        [Fact]
+        public void AFilterParameterSetByItsNameIsInForceForOK()
+        {
+            Start();
+            int[] original = (int[])Picture.Pixels.Clone();
+            Click("btnBrightnessContrast");
+            GallatiaHost.Program.Act("set Brightness 0.4".Split(' '));
+            Wait();
+            Click("OK");
+            Wait();
+            Assert.True(Picture.Pixels.Select(Lightness).Sum() > original.Select(Lightness).Sum() * 1.2);
+        }
+
+        private static long Lightness(int pixel)
+        {
+            return (pixel & 0xFF) + (pixel >> 8 & 0xFF) + (pixel >> 16 & 0xFF);
         }
 
         [Fact]

@@ -63,6 +63,23 @@ namespace Gallatia.Tests
         }
 
         [Fact]
+        public void AThumbnailPickedByItsPointShowsAndOpensItsPhoto()
+        {
+            OpenDialog();
+            Search("nature");
+            // The second thumbnail of the column, under the point of the panel.
+            GallatiaHost.Program.Act("down panelImages 60 180".Split(' '));
+            GallatiaHost.Program.Act("up panelImages 60 180".Split(' '));
+            Wait();
+            Assert.Equal("Evening on the Beach", Text("textInfo"));
+            Assert.Equal("by peakbagger", Text("textAuthor"));
+            Click("btnLarge");
+            Click("btnOpen");
+            Wait();
+            Assert.Equal(960, Picture.PixelWidth);
+        }
+
+        [Fact]
         public void AnEmptySearchTextSearchesNothing()
         {
             OpenDialog();
