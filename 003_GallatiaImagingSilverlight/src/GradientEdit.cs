@@ -45,6 +45,8 @@ namespace Gallatia.Imaging.Silverlight {
 		public void RecreateGradients() {
 			GradientStopCollection stops = gradBrush.GradientStops;
 			UIElementCollection children = panelMarks.Children;
+			int selected = _selectedMark == null ? -1 : (int)_selectedMark.Tag;
+			_selectedMark = null;
 			stops.Clear();
 			children.Clear();
 
@@ -59,6 +61,10 @@ namespace Gallatia.Imaging.Silverlight {
 				mark.DeleteCompleted += mark_DeleteCompleted;
 				Canvas.SetLeft(mark, item.Offset * TotalWidth);
 				children.Add(mark);
+				if(i == selected) {
+					mark.IsSelected = true;
+					_selectedMark = mark;
+				}
 			}
 			if(ValueChanged != null)
 				ValueChanged(this, Gradients);

@@ -5,6 +5,7 @@ using Gallatia.Imaging;
 using Gallatia.Imaging.Silverlight;
 using Gallatia.Imaging.Silverlight.Filters.Creations;
 using Gallatia.Imaging.Silverlight.Filters.Effects;
+using Gallatia.Imaging.Silverlight.Filters.Effects.Phone;
 using Xunit;
 
 namespace Gallatia.Tests
@@ -155,6 +156,95 @@ namespace Gallatia.Tests
             Assert.All(result, c => Assert.Equal(0xff, (byte)(c >> 24)));
             int black = result.Count(c => (c & 0xffffff) == 0);
             Assert.InRange(black, result.Length / 2, result.Length - 1);
+        }
+
+        [Fact]
+        public void PinchAndBloatReachTheirRadius()
+        {
+            AssertSource(new PinchFilter { Strength = -1, Radius = 0.39, AspectRatio = 1, Center = new Point(0.5, 0.5) }, 20, 16, 22.72, 16);
+            AssertSource(new BloatFilter { Strength = 1, Radius = 0.39, AspectRatio = 1, Center = new Point(0.5, 0.5) }, 20, 16, 17.28, 16);
+        }
+
+        [Fact]
+        public void ZoomBlurKeepsAPlainPictureAtEverySpeed()
+        {
+            foreach (double speed in new[] { 0, 0.3, 0.7, 1 })
+            {
+                var zoom = new ZoomBlurFilter { ZoomBlur = speed, Center = new Point(0.5, 0.3) };
+                Assert.All(zoom.Apply(Plain(16, 16, 0xff808080), null).Pixels, c => Assert.Equal(0xff808080u, (uint)c));
+            }
+        }
+
+        [Fact]
+        public void ColorSelectGraysTowardTheToleranceAndColorSwapTurnsTheHue()
+        {
+            // Hue 270, 30 away from the blue kept with tolerance 36: nearly gray.
+            var select = new ColorSelectFilter { FilterColor = System.Windows.Media.Color.FromArgb(255, 0, 0, 255), Tolerance = 36 };
+            int shaded = select.Apply(Plain(1, 1, 0xff8000ff), null).Pixels[0];
+            Assert.InRange((byte)(shaded >> 16), 45, 80);
+
+            var swap = new ColorSwapFilter { FromColor = System.Windows.Media.Color.FromArgb(255, 0, 0, 255), ToColor = System.Windows.Media.Color.FromArgb(255, 0, 255, 255), Tolerance = 36 };
+            var bitmap = new SilverlightBitmap(2, 1);
+            bitmap.Pixels[0] = unchecked((int)0xff0000ff);
+            bitmap.Pixels[1] = unchecked((int)0xffff0000);
+            Assert.Equal(new[] { 0xff00ffffu, 0xffff0000u }, Array.ConvertAll(swap.Apply(bitmap, null).Pixels, p => (uint)p));
+        }
+
+        [Fact]
+        public void OverlayDodgeDividesTheOverlayByThePhoto()
+        {
+            var overlay = new OverlayGrungeFilter { Mode = 0, Amount = 1, Saturation = 1 };
+            var photo = new SilverlightBitmap(2, 1);
+            photo.Pixels[0] = unchecked((int)0xff000000);
+            photo.Pixels[1] = unchecked((int)0xff404040);
+
+            int[] result = overlay.Apply(photo, Plain(2, 1, 0xff808080), null).Pixels;
+
+            Assert.Equal(0xff808080u, (uint)result[0]);
+            Assert.Equal(0xffaaaaaau, (uint)result[1]);
+        }
+
+        [Fact]
+        public void GuardiansLightFollowsItsSensitivityAndAmount()
+        {
+            var picture = FilterLibraryTests.MakePicture(32, 24);
+            var light = new GuardiansLightFilter { Radius = 1 };
+            int[] weak = light.Apply(picture, null).Pixels;
+            light.Radius = 20;
+            Assert.NotEqual(weak, light.Apply(picture, null).Pixels);
+            light.Amount = 0;
+            Assert.Equal(picture.Pixels, light.Apply(picture, null).Pixels);
+        }
+
+        [Fact]
+        public void HistogramEqualizeKeepsTheHighlightsOfAOneTonePicture()
+        {
+            var bitmap = Plain(20, 1, 0xff646464);
+            bitmap.Pixels[19] = unchecked((int)0xffc8c8c8);
+
+            Assert.Equal(0xffc8c8c8u, (uint)new HistogramEqualizeFilter().Apply(bitmap, null).Pixels[19]);
+        }
+
+        [Fact]
+        public void RemoveTintAtIntensityZeroLeavesThePicture()
+        {
+            var picture = FilterLibraryTests.MakePicture(16, 12);
+
+            Assert.Equal(picture.Pixels, new RemoveTintFilter { Intensity = 0 }.Apply(picture, null).Pixels);
+        }
+
+        [Fact]
+        public void SharpenDarkensTheDarkSideOfAnEdge()
+        {
+            var bitmap = Plain(16, 16, 0xff646464);
+            for (int i = 0; i < bitmap.Pixels.Length; i++)
+                if (i % 16 >= 8)
+                    bitmap.Pixels[i] = unchecked((int)0xffc8c8c8);
+
+            int[] result = new UnsharpMaskFilter { Radius = 2, Amount = 0.3 }.Apply(bitmap, null).Pixels;
+
+            Assert.True((byte)result[8 * 16 + 7] < 0x64);
+            Assert.True((byte)result[8 * 16 + 8] > 0xc8);
         }
     }
 }

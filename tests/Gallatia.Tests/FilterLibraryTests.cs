@@ -126,10 +126,14 @@ namespace Gallatia.Tests
             var solid = new SilverlightBitmap(20, 10);
             for (int i = 0; i < solid.Pixels.Length; i++)
                 solid.Pixels[i] = unchecked((int)0xFF336699);
-            foreach (SilverlightFilter filter in new SilverlightFilter[] { new NegativeFilter(), new ManagedTintFilter(), new BlurFilter() })
+            PluginHost.AttachUiThread();
+            new Application();
+            foreach (SilverlightFilter filter in new SilverlightFilter[] { new NegativeFilter(), new ManagedTintFilter(), new BlurFilter(), new GradientFilter(), new OverlayGrungeFilter() })
             {
                 var byApply = FilterLibraryTests.Run(filter, solid);
-                var byConstant = filter.ApplyOnConstant(solid, new SilverlightBitmap(20, 10), 0xFF336699, null);
+                var result = new SilverlightBitmap(20, 10);
+                filter.UiThreadPreprocess(solid, result);
+                var byConstant = filter.ApplyOnConstant(solid, result, 0xFF336699, null);
                 Assert.Equal(byApply.Pixels, byConstant.Pixels);
             }
         }
@@ -145,6 +149,10 @@ namespace Gallatia.Tests
                 var fresh = (SilverlightFilter)Activator.CreateInstance(filter.GetType());
                 Assert.Equal(FilterLibraryTests.Run(fresh, bigger).Pixels, FilterLibraryTests.Run(filter, bigger).Pixels);
             }
+            // The tilt-shift blur made for a smaller picture is not taken for a bigger one.
+            var tiltShift = new TiltShiftFilter();
+            FilterLibraryTests.Run(tiltShift, FilterLibraryTests.MakePicture(32, 24));
+            Assert.Equal(FilterLibraryTests.Run(new TiltShiftFilter(), FilterLibraryTests.MakePicture(64, 40)).Pixels, FilterLibraryTests.Run(tiltShift, FilterLibraryTests.MakePicture(64, 40)).Pixels);
         }
     }
 }

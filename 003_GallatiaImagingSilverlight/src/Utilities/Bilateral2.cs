@@ -64,7 +64,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities
             _grayscale[0] = minLevel;
             _grayscale[scale - 1] = maxLevel; // для точности
 
-            Double delta = (Double)(scale - 1) / (Double)(maxLevel - minLevel);
+            Double delta = maxLevel > minLevel ? (Double)(scale - 1) / (Double)(maxLevel - minLevel) : 0;
             Double UpsampleScale = 1.0 / (1 << _downScaleShift);
 
             for (Int32 i = 1; i < scale - 1; i++)
@@ -119,6 +119,10 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                         for (col = 0; col < Width; col++)
                         {
                             Double gray_val = (image[curPos + col] - minLevel) * delta;
+                            if (gray_val < 0)
+                                gray_val = 0;
+                            else if (gray_val > scale - 1)
+                                gray_val = scale - 1;
 
                             Int32 gray_lev = (Int32)gray_val;
 

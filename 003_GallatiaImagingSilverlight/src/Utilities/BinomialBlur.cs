@@ -460,7 +460,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities {
                     int valb = (byte)(val);
                     int tmp2 = y + i2;
                     if (tmp2 > h - 1) tmp2 = h - 1;
-                    for (val = 0; val <= tmp2; val++) {
+                    for (val = y > i2 ? y - i2 : 0; val <= tmp2; val++) {
                         bb = getB[((val) & 0x1ff) + 0x200];
                         rr = (byte)(bb >> 16);
                         gg = (byte)(bb >> 8);
@@ -494,7 +494,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities {
             tmp = i2;
             if (tmp > w - 1) tmp = w - 1;
             for (y = 0; y < h; ++y) {
-                for (x = 0; x <= tmp; ++x) getB[((y) & 0x1ff) + 0x200] = (dest[y * w + x]);
+                for (x = 0; x <= tmp; ++x) getB[((x) & 0x1ff) + 0x200] = (dest[y * w + x]);
                 for (x = 0; x < w; ++x) {
                     double sum = 0,
                         sumr = 0, sumg = 0,
@@ -506,7 +506,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities {
                     int valb = (byte)(val);
                     int tmp2 = x + i2;
                     if (tmp2 > w - 1) tmp2 = w - 1;
-                    for (val = 0; val <= tmp2; val++) {
+                    for (val = x > i2 ? x - i2 : 0; val <= tmp2; val++) {
                         bb = getB[((val) & 0x1ff) + 0x200];
                         rr = (byte)(bb >> 16);
                         gg = (byte)(bb >> 8);
@@ -532,7 +532,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities {
                     tt = (int)(sumb / sum);
                     dest[y * w + x] = unchecked((int)0xff000000) | rr << 16 | gg << 8 | tt;
                     val = x + i2 + 1;
-                    if (val < w) getB[((val) & 0x1ff) + 0x200] = (source[y * w + val]);
+                    if (val < w) getB[((val) & 0x1ff) + 0x200] = (dest[y * w + val]);
                 }
             }
         }

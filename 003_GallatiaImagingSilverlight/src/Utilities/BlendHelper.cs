@@ -97,7 +97,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities {
                     if (a == 255) {
                         bottomLayer[i] = (int)(r | (ra << 16) | (ga << 8) | ba);
                     } else {
-                        bottomLayer[i] = unchecked((int)0xff000000) |
+                        bottomLayer[i] = r |
                                    (ir + (((ra - ir) * a * 0x8081) >> 23)) << 16 |
                                    (ig + (((ga - ig) * a * 0x8081) >> 23)) << 8 |
                                     (ib + (((ba - ib) * a * 0x8081) >> 23));
@@ -136,6 +136,9 @@ namespace Gallatia.Imaging.Silverlight.Utilities {
                     if (a == 255) {
                         bottomLayer[i] = (int)(r | (ra << 16) | (ga << 8) | ba);
                     } else {
+                        ra = (ra * a * 0x8081) >> 23;
+                        ga = (ga * a * 0x8081) >> 23;
+                        ba = (ba * a * 0x8081) >> 23;
                         a = 255 - a;
                         bottomLayer[i] = r |
                                        (ra + (((a * ir) * 0x8081) >> 23)) << 16 |
@@ -212,7 +215,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities {
                     }
 
                     if (a == 255) {
-                        bottomLayer[i] = (int)(r | (ra << 16) | (ga << 8) | ba);
+                        bottomLayer[i] = (int)(r | (ir << 16) | (ig << 8) | ib);
                     } else {
                         ra = (ra * a * 0x8081) >> 23;
                         ga = (ga * a * 0x8081) >> 23;

@@ -101,7 +101,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities
 						cdfMax += histClip [i];
 
 					int cdfMin = histClip [hMin];
-					dst [y * width + x] = (cdf - cdfMin) * 255 / (cdfMax - cdfMin);
+					dst [y * width + x] = cdfMax == cdfMin ? value : (cdf - cdfMin) * 255 / (cdfMax - cdfMin);
 				}
 				int y0 = y * width;
 				for (int x = 0; x < width; x++) {

@@ -46,7 +46,6 @@ namespace Gallatia.Imaging.Silverlight.Utilities
         /// </summary>
         public static void AALine(int[] pixels, int pixelWidth, int pixelHeight, int x0, int y0, int x1, int y1, int sa, uint srb, uint sg)
         {
-            if (x0 == x1 && y0 == y1) return;
             // clip in 1px wider surface, assuming the original line was exactly on any of its bounds
             if (x0 < 1)
                 x0 = 1;
@@ -64,6 +63,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                 y1 = 1;
             if (y1 > (pixelHeight) - 2)
                 y1 = (pixelHeight) - 2;
+            if (x0 == x1 && y0 == y1) return;
             int pixelPosition = y0 * pixelWidth + x0;
             int deltaX = x1 - x0;
             int deltaY = y1 - y0;
@@ -316,6 +316,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                         (uint)((sr * c >> 8 << 16) + (sb * c >> 8)),
                         (uint)(sg * c >> 8));
                 }
+                pixels[y1 * pixelWidth + x1] = AlphaBlend(sa, sr, sg, sb, pixels[y1 * pixelWidth + x1]);
                 return;
             }
             gradient = (ushort)(((long)deltaY << 16) / deltaX);
@@ -336,6 +337,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                     (uint)((sr * c >> 8 << 16) + (sb * c >> 8)),
                     (uint)(sg * c >> 8));
             }
+            pixels[y1 * pixelWidth + x1] = AlphaBlend(sa, sr, sg, sb, pixels[y1 * pixelWidth + x1]);
         }
 
         public static void DuoFill(BitmapBase bitmap, int color1, int color2)

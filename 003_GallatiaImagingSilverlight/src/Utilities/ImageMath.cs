@@ -40,9 +40,9 @@ namespace Gallatia.Imaging.Silverlight.Utilities
         /// <returns>Returns the rounded value.</returns>
         public static int RobustRound(double value)
         {
-            // The cast truncates, and a fractional part of at least 0.5 bumps the result up, so
-            // 2.5 gives 3 and 2.49 gives 2.
-            int floor = (int)value;
+            // A fractional part above the floor of at least 0.5 bumps the result up, so 2.5 gives 3,
+            // 2.49 gives 2 and -2.7 gives -3.
+            int floor = (int)Math.Floor(value);
             double frac = value - floor;
             return (frac >= 0.5) ? (floor + 1) : (floor);
         }
@@ -54,7 +54,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities
         /// <returns>Returns the rounded value.</returns>
         public static int RobustRound(float value)
         {
-            int floor = (int)value;
+            int floor = (int)Math.Floor(value);
             double frac = value - floor;
             return (frac >= 0.5) ? (floor + 1) : (floor);
         }
@@ -104,8 +104,8 @@ namespace Gallatia.Imaging.Silverlight.Utilities
 
             // inv inverts outv: inv[j] is the fractional source position of output position j,
             // found by locating the outv interval containing j, interpolating inside it, and
-            // capping at length − 1. The two extra trailing entries keep inv[i + 1] defined for
-            // the last output pixel.
+            // capping at length − 1. The trailing entry inv[length] is the end of the source
+            // line, where the last output pixel ends; inv[length + 1] keeps inv[i + 1] defined after it.
             inv = new float[length + 2];
 
             i = 0;
@@ -124,7 +124,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                 j++;
             }
 
-            inv[length] = length - 1;
+            inv[length] = length;
             inv[length + 1] = length - 1;
 
             // b is the unused fraction of the current source sample, mult2 the source span still

@@ -143,11 +143,14 @@ namespace Gallatia.Imaging.Silverlight.Utilities
 
                         numIters++;
                     } while (d > 3f && numIters < 100);
-                    // Converts the mean luma and chroma back to red, green and blue, with alpha
-                    // set to 0xff.
-                    int pixel = (int)(cy + 0.9563f * cu + 0.621f * cv);
-                    int g = (int)(cy - 0.2721f * cu - 0.6473f * cv);
-                    int b = (int)(cy - 1.107f * cu + 1.7046f * cv);
+                    // Converts the mean luma and chroma back to red, green and blue, rounded and kept
+                    // in 0..255, with alpha set to 0xff.
+                    int pixel = (int)(cy + 0.9563f * cu + 0.621f * cv + 0.5f);
+                    int g = (int)(cy - 0.2721f * cu - 0.6473f * cv + 0.5f);
+                    int b = (int)(cy - 1.107f * cu + 1.7046f * cv + 0.5f);
+                    if (pixel < 0) pixel = 0; else if (pixel > 255) pixel = 255;
+                    if (g < 0) g = 0; else if (g > 255) g = 255;
+                    if (b < 0) b = 0; else if (b > 255) b = 255;
                     pixels[index >> 2] = unchecked((int)0xff000000) | pixel << 16 | g << 8 | b;
                 }
             }

@@ -221,7 +221,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects
 						}
 						else
 						{
-							r2 = (r2 * r2) / (0xFF - r);
+							r2 = (r2 * 0xFF) / (0xFF - r);
 							if (r2 > 0xFF)
 								r2 = 0xFF;
 						}
@@ -231,7 +231,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects
 						}
 						else
 						{
-							g2 = (g2 * g2) / (0xFF - g);
+							g2 = (g2 * 0xFF) / (0xFF - g);
 							if (g2 > 0xFF)
 								g2 = 0xFF;
 						}
@@ -241,7 +241,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects
 						}
 						else
 						{
-							b2 = (b2 * b2) / (0xFF - b);
+							b2 = (b2 * 0xFF) / (0xFF - b);
 							if (b2 > 0xFF)
 								b2 = 0xFF;
 						}
@@ -265,8 +265,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects
 
 			public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progrcessCallback)
 			{
-				Utilities.DrawingHelper.Fill(result, (int)color);
-				return result;
+				return Apply(bitmap, result, progrcessCallback);
 			}
 
 			public override bool ChangesImageDimensions

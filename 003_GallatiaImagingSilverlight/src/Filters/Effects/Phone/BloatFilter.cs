@@ -92,7 +92,8 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             {
                 if (progressCallback != null && y % 32 == 0)
                 {
-                    progressCallback(UserInterface, y * 100 / height, null);
+                    if (progressCallback(UserInterface, y * 100 / height, null))
+                        return result;
                 }
                 for (int x = 0; x < width; x++)
                 {
@@ -104,7 +105,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
                     float distance = (float)Math.Sqrt(normalizedDeltaX * normalizedDeltaX + normalizedDeltaY * normalizedDeltaY);
 
-                    float scale = (float)Math.Sin(timeScale) * bumpRadius;
+                    float scale = bumpRadius;
 
                     if (scale < 0)
                     {
@@ -176,7 +177,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
             if (progressCallback != null)
             {
-                progressCallback(UserInterface, 100 + (int)tms, null);
+                progressCallback(UserInterface, 100, null);
             }
 
             return result;

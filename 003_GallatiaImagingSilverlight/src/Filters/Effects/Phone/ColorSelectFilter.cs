@@ -152,7 +152,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
 				if (deltaH < fTolerance)
 				{
-					int c = deltaH * deltaH / fTolerance;
+					int c = (deltaH * deltaH << 8) / (fTolerance * fTolerance);
 					if (exclude)
 					{
 						r = gray + ((r - gray) * c >> 8); // Shade.

@@ -72,6 +72,8 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 			int fromC_fR, fromC_fG, fromC_fB;
 			ColorHelper.HueToColor(fromC_ColorSelection, out fromC_fR, out fromC_fG, out fromC_fB);
 			int fromC_fTolerance = (int)Tolerance;
+			Color toC = ToColor;
+			int toC_ColorSelection = ColorHelper.GetHue(toC.R, toC.G, toC.B);
 			for (int i = 0; i < count; i++)
 			{
 				if (progressCallback != null && i % 2048 == 0)
@@ -145,15 +147,21 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
 				if (deltaH < fromC_fTolerance)
 				{
-					int c = deltaH * deltaH / fromC_fTolerance;
-					r = r + ((gray - r) * c >> 8); // Shade.
-					g = g + ((gray - g) * c >> 8); // Shade.
-					b = b + ((gray - b) * c >> 8); // Shade.
+					int c = (deltaH * deltaH << 8) / (fromC_fTolerance * fromC_fTolerance);
+					// The pixel's hue turned by the step from From to To, with its own lightness and chroma.
+					int sR, sG, sB;
+					ColorHelper.HueToColor((d - fromC_ColorSelection + toC_ColorSelection + 360) % 360, out sR, out sG, out sB);
+					sR = min + sR * delta / 255;
+					sG = min + sG * delta / 255;
+					sB = min + sB * delta / 255;
+					r = sR + ((r - sR) * c >> 8); // Shade.
+					g = sG + ((g - sG) * c >> 8); // Shade.
+					b = sB + ((b - sB) * c >> 8); // Shade.
 					target[i] = targetPixelAlpha | (r << 16) | (g << 8) | b;
 				}
 				else
 				{
-					target[i] = targetPixelAlpha | (gray << 16) | (gray << 8) | gray;
+					target[i] = sourcePixel;
 				}
 			}
 

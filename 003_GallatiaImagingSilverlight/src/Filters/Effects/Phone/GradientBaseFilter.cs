@@ -77,9 +77,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
         public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progrcessCallback)
         {
-            DrawingHelper.Fill(result, (int)color);
-
-            return result;
+            return Apply(bitmap, result, progrcessCallback);
         }
 
         public override bool ChangesImageDimensions

@@ -280,7 +280,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 				byte b = (byte)(color);
 				int ii = (r * 6966 + g * 23436 + b * 2366) >> 15;
 
-                dst[i] = (a << 24) | data[ii];
+                dst[i] = (a << 24) | (data[ii] & 0xffffff);
             }
             if (progressCallback != null)
                 progressCallback(UserInterface, 100, null);

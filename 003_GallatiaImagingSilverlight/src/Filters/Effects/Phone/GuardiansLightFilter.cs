@@ -38,6 +38,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
         public override BitmapBase Apply(BitmapBase bitmap, BitmapBase result, ProgressHandler progressCallback)
         {
+            neon.Intensity = Radius;
             neon.Apply(bitmap, result, progressCallback);
 
             var blurred = ((SilverlightBitmap)result).CloneDataOnly();
@@ -45,7 +46,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
             var pixelsResult = result.Pixels;
             var pixelsSource = bitmap.Pixels;
-            int amount = 180;
+            int amount = (int)(Amount * 256);
             int len = pixelsResult.Length;
             for (int i = 0; i < len; i++)
             {

@@ -145,6 +145,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             {
                 diferenR = 255;
                 minR = 0;
+                maxR = 255;
             }
 
             accum = (float)this.histogram[1];
@@ -188,6 +189,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             {
                 diferenG = 255;
                 minG = 0;
+                maxG = 255;
             }
 
             accum = (float)this.histogram[2];
@@ -231,6 +233,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             {
                 diferenB = 255;
                 minB = 0;
+                maxB = 255;
             }
 
 

@@ -122,7 +122,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                         float len = (float)Math.Sqrt(dx * dx + dy * dy);
 
 
-                        float wave = (float)Math.Sin(waveScale) * rad;
+                        float wave = rad;
                         if (wave < 0)
                             wave = -wave;
 
@@ -182,7 +182,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             double t = (DateTime.Now - startTime).TotalMilliseconds;
 
             if (progressCallback != null)
-                progressCallback(UserInterface, 100 + (int)t, null);
+                progressCallback(UserInterface, 100, null);
 
             return result;
         }

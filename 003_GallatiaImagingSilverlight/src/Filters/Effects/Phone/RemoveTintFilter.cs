@@ -56,17 +56,17 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
             float intensity = (float)Intensity;
             float mulr = 255;
-            if (_color.R != 0)
+            if (_color.R * intensity != 0)
                 mulr = (mulr / (_color.R * intensity));
             else
                 mulr = 1;
             float mulg = 255;
-            if (_color.G != 0)
+            if (_color.G * intensity != 0)
                 mulg = (mulg / (_color.G * intensity));
             else
                 mulg = 1;
             float mulb = 255;
-            if (_color.B != 0)
+            if (_color.B * intensity != 0)
                 mulb = (mulb / (_color.B * intensity));
             else
                 mulb = 1;
@@ -121,12 +121,12 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             byte g = (byte)(color >> 8);
             byte b = (byte)(color);
 
-            int grayValue = (r*6966 +g*23436 +b*2366) >> 15;
+            float intensity = (float)Intensity;
 
             a = (byte)((a * mulA * 32897) >> 23);
-            r = (byte)((grayValue * mulR * 32897) >> 23);
-            g = (byte)((grayValue * mulG * 32897) >> 23);
-            b = (byte)((grayValue * mulB * 32897) >> 23);
+            r = (byte)(mulR * intensity != 0 ? System.Math.Min((int)(r * (255 / (mulR * intensity))), 255) : r);
+            g = (byte)(mulG * intensity != 0 ? System.Math.Min((int)(g * (255 / (mulG * intensity))), 255) : g);
+            b = (byte)(mulB * intensity != 0 ? System.Math.Min((int)(b * (255 / (mulB * intensity))), 255) : b);
 
             int rgb = (a << 24) | (r << 16) | (g << 8) | b;
 

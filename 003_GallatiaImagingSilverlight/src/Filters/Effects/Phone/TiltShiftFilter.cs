@@ -69,7 +69,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
         {
             int l = bitmap.Pixels.Length;
 
-            if (_blurred == null)
+            if (_blurred == null || _blurred.Length != l)
             {
                 _blurred = new int[l];
                 
@@ -79,7 +79,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
             int[] px = bitmap.Pixels;
 
-            if (_contrasted == null)
+            if (_contrasted == null || _contrasted.Length != l)
             {
                 _contrasted = new int[l];
                 for (int i = 0; i < l; i++)

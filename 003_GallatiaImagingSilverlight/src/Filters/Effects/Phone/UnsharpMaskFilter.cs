@@ -90,7 +90,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                 int b2 = argb2 & 0xff;
 
                 int tmp = r1 - r2;
-                if (tmp >= thresh)
+                if (Math.Abs(tmp) >= thresh)
                 {
                     r1 = (int)((af + 1) * tmp + r2);
                 }
@@ -99,7 +99,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                 if (r1 > 255) { r1 = 255; }
 
                 tmp = g1 - g2;
-                if (tmp >= thresh)
+                if (Math.Abs(tmp) >= thresh)
                 {   
                     g1 = (int)((af + 1) * tmp + g2);
                 }
@@ -108,7 +108,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                 if (g1 > 255) { g1 = 255; }
 
                 tmp = b1 - b2;
-                if (tmp >= thresh)
+                if (Math.Abs(tmp) >= thresh)
                 {
                     b1 = (int)((af + 1) * tmp + b2);
                 }

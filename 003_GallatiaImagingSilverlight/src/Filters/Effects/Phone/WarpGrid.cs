@@ -149,16 +149,16 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             int i = 0;
             int newi = 0;
             for (int row = 0; row < rows; row++) {
+                // At row r, i skips one extra old row, so old row r is never copied and the later
+                // rows move up by one.
+                if (row == r)
+                    i += cols;
                 for (int col = 0; col < cols; col++) {
                     int j = newi+col;
                     int k = i+col;
                     newxGrid[j] = xGrid[k];
                     newyGrid[j] = yGrid[k];
                 }
-                // After copying row r-1, i skips one extra old row, so old row r is never copied
-                // and the later rows move up by one.
-                if (row == r-1)
-                    i += cols;
                 i += cols;
                 newi += cols;
             }
@@ -172,7 +172,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
          */
         public void RemoveCol(int r)
         {
-            int n = rows*(cols+1);
+            int n = rows*(cols-1);
             float[] newxGrid = new float[n];
             float[] newyGrid = new float[n];
 
@@ -183,12 +183,11 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                 int i = row*(cols+1);
                 int newi = row*cols;
                 for (int col = 0; col < cols; col++) {
+                    // At column r, the source index skips old column r within the row.
+                    if (col == r)
+                        i++;
                     newxGrid[newi] = xGrid[i];
                     newyGrid[newi] = yGrid[i];
-                    // After copying column r-1, the source index skips old column r within the
-                    // row.
-                    if (col == r-1)
-                        i++;
                     i++;
                     newi++;
                 }

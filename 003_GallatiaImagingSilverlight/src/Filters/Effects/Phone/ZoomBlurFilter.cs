@@ -58,7 +58,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             int index = 0;
             int x, y, x1, y1;
             float adjuster, amount, stepdegree, empty;
-            int a, r, g;
+            int a, r, g, k;
             float s;
             int sx, sy;
 
@@ -71,9 +71,8 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
             adjuster = 0.2f;
             amount = (float)ZoomBlur * adjuster;
-            // Speed 0.5 gives amount 0.1 and a step of 0.1/31, so s runs 1, 1.0032, … up to just
-            // under 1.1, about 31 samples. With Speed 0 the sampling loop never runs and the pixel
-            // becomes 0.
+            // Speed 0.5 gives amount 0.1 and a step of 0.1/31, so s runs 1, 1.0032, … up to 1.1,
+            // 32 samples. With Speed 0 all 32 samples are the pixel itself.
             stepdegree = (amount * 1f) / 31;
             empty = amount + 1;
 
@@ -94,7 +93,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                     r = 0;
                     g = 0;
 
-                    for( s = 1f; s < empty; s += stepdegree ) {
+                    for( s = 1f, k = 0; k < 32; s += stepdegree, k++ ) {
                         // Sample positions move outward from the centre and are clamped to the
                         // image edges.
                         int tx = (int)(x1 * s + x);
