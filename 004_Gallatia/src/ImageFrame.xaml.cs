@@ -251,6 +251,7 @@ namespace Gallatia
             imgPreview.Source = _currentImage.PreviewSurface.Bitmap;
             imgMain.Source = _currentImage.CommitSurface.Bitmap;
             UpdateBackgroundLayoutAndSelectionMaskIfNeeded();
+            UpdateSelectionMask();
             _zoomChangedSinceLastLayoutUpdate = true;
             _imageChangedSinceLastAdornerShown = true;
         }
@@ -297,7 +298,7 @@ namespace Gallatia
                         rect1.Rect = new Rect(0.0, 0.0, width, height);
                         this.panelPreview.Clip = rect1;
                         this.imgMain.Clip = null;
-                        GeometryGroup group = new GeometryGroup(); // Always clip with the same extent as the image. Some layers bigger than the image are placed inclusively somewhere outside the visible area of the image, and not taken out by the application of the selection, thus clipping seems to be the best solution when yet no explicit selection has been made.
+                        GeometryGroup group = new GeometryGroup { FillRule = FillRule.Nonzero }; // Always clip with the same extent as the image. Some layers bigger than the image are placed inclusively somewhere outside the visible area of the image, and not taken out by the application of the selection, thus clipping seems to be the best solution when yet no explicit selection has been made.
                         group.Children.Add(new RectangleGeometry()
                         {
                             Rect = new Rect(0.0, 0.0, width, height)

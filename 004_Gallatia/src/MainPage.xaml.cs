@@ -659,7 +659,7 @@ namespace Gallatia
             }
             else
             {
-                _bitmapDownloader.UriSource = new Uri(_baseRedirUri + "?s=23&i=" + url);
+                _bitmapDownloader.UriSource = new Uri(_baseRedirUri + "?s=23&i=" + Uri.EscapeDataString(url));
             }
             _imageDownloader = new Image() { Width = 1, Height = 1, Opacity = 0 };
             _imageDownloader.Source = _bitmapDownloader;
@@ -673,16 +673,20 @@ namespace Gallatia
             _bitmapDownloader.ImageFailed -= new EventHandler<ExceptionRoutedEventArgs>(bi_ImageFailed);
             _bitmapDownloader.DownloadProgress -= new EventHandler<DownloadProgressEventArgs>(bi_DownloadProgress);
             _bitmapDownloader = null;
+            LayoutRoot.Children.Remove(_imageDownloader);
         }
 
         void bi_ImageFailed(object sender, ExceptionRoutedEventArgs e)
         {
+            if (_bitmapDownloader != sender)
+                return;
             ctlStatus.SetState(ReportState.Error);
             ctlStatus.SetMessage("Error: " + e.ErrorException.Message);
             _bitmapDownloader.ImageOpened -= new EventHandler<RoutedEventArgs>(bi_ImageOpened);
             _bitmapDownloader.ImageFailed -= new EventHandler<ExceptionRoutedEventArgs>(bi_ImageFailed);
             _bitmapDownloader.DownloadProgress -= new EventHandler<DownloadProgressEventArgs>(bi_DownloadProgress);
             _bitmapDownloader = null;
+            LayoutRoot.Children.Remove(_imageDownloader);
         }
 
         void bi_ImageOpened(object sender, RoutedEventArgs e)

@@ -105,7 +105,8 @@ namespace Gallatia
         public void SwitchToOpacityMaskSelection(int width, int height)
         {
             // A bitmap of the same size is kept along with its pixels and bounds. Any other size,
-            // or no bitmap yet, allocates a fresh transparent mask and rebinds the brush to it.
+            // or no bitmap yet, allocates a fresh transparent mask with no bounds and rebinds the
+            // brush to it.
             if ((this.OpacityMask != null) &&
                 (this.OpacityMask.PixelWidth == width) &&
                 (this.OpacityMask.PixelHeight == height))
@@ -119,6 +120,7 @@ namespace Gallatia
             else
             {
                 _opacityMaskTotalRect = new Rect(0, 0, width, height);
+                _opacityMaskBounds = null;
                 this.OpacityMask = new WriteableBitmap(width, height);
                 GenericHelper.Fill(this.OpacityMask, BrushStore.SELECTION_COLOR_ZERO_ALPHA);
                 this.OpacityMaskBrush.ImageSource = this.OpacityMask;

@@ -11,6 +11,7 @@ namespace Gallatia
         static WebClient _client = new WebClient();
         static List<WebWorkItem> _queue = new List<WebWorkItem>();
         static bool _isProcessingRequest = false;
+        static WebWorkItem _downloading;
 
         static Dictionary<string, WebCacheItem> _cache = new Dictionary<string, WebCacheItem>();
 
@@ -49,7 +50,8 @@ namespace Gallatia
                     return;
                 }
             }
-            _client.CancelAsync();
+            if (item == _downloading)
+                _client.CancelAsync();
         }
 
         private static void Client_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
@@ -109,6 +111,7 @@ namespace Gallatia
                 }
             }
 
+            _downloading = item;
             _client.DownloadStringAsync(new Uri(item.DownloadString), item);
         }
 

@@ -46,6 +46,7 @@ namespace System.Windows.Media
 {
     public enum Stretch { None, Fill, Uniform, UniformToFill }
     public enum PenLineCap { Flat, Square, Round, Triangle }
+    public enum FillRule { EvenOdd, Nonzero }
 
     public struct Color
     {
@@ -252,6 +253,7 @@ namespace System.Windows.Media
     {
         private readonly GeometryCollection _children = new GeometryCollection();
         public GeometryCollection Children { get { return _children; } }
+        public FillRule FillRule { get; set; }
 
         public override Rect Bounds
         {

@@ -76,7 +76,7 @@ namespace GallatiaSite
                     else if (path == "/gallatia/sample.jpg")
                         body = File.ReadAllBytes(Path.Combine(Root, "sample.jpg"));
                     else if (path == "/gallatia/redir.aspx" && query.Contains("i="))
-                        body = Redirect(query.Substring(query.IndexOf("i=") + 2));
+                        body = Redirect(Uri.UnescapeDataString(query.Substring(query.IndexOf("i=") + 2)));
                     else
                         body = null;
                     if (body == null)

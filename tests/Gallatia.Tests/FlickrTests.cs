@@ -110,5 +110,31 @@ namespace Gallatia.Tests
             Assert.False(Find<Button>("btnOpen").IsEnabled);
             Assert.Empty(Find<Panel>("panelImages").Children);
         }
+
+        [Fact]
+        public void CancellingAFinishedRequestLeavesTheRunningOneAlone()
+        {
+            Start();
+            string sample = System.Windows.Browser.HtmlPage.Document.DocumentUri.GetLeftPart(UriPartial.Authority) + "/gallatia/sample.jpg";
+            var initiator = new object();
+            WebWorkItem second = null;
+            bool? cancelled = null;
+            WebClientQueue.CompletedHandler completed = item => { if (item == second) cancelled = item.Result.Cancelled; };
+            WebClientQueue.Completed += completed;
+            try
+            {
+                WebWorkItem first = WebClientQueue.Add(initiator, sample + "?first", WebCommandType.Photos);
+                Wait();
+                second = WebClientQueue.Add(initiator, sample + "?second", WebCommandType.Photos);
+                WebClientQueue.Cancel(first);
+                Wait();
+            }
+            finally
+            {
+                WebClientQueue.Completed -= completed;
+            }
+
+            Assert.False(cancelled);
+        }
     }
 }

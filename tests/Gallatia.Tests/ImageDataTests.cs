@@ -219,5 +219,41 @@ namespace Gallatia.Tests
             Assert.Equal(120, image.Width);
             Assert.Equal(90, shown.PixelHeight);
         }
+
+        // A red brush pressed down at point.
+        private static BrushTool Press(ImageData image, BrushType type, Point point)
+        {
+            BrushTool tool = SelectBrush(image, type, Red);
+            tool.MouseEnter(point, point);
+            tool.MouseLeftButtonDown(point, point);
+            return tool;
+        }
+
+        [Fact]
+        public void ALongMoveIsStrokedUpToThePointer()
+        {
+            ImageData image = WhiteImage();
+            BrushTool tool = Press(image, BrushType.Paint, new Point(20, 45));
+            System.Threading.Thread.Sleep(2);
+            tool.MouseMove(new Point(100, 45), new Point(100, 45));
+
+            Assert.NotEqual(White, image.PreviewSurface.Pixels[45 * 120 + 97]);
+        }
+
+        [Fact]
+        public void TheOldPenThinsAsTheStrokeSpeedsUp()
+        {
+            ImageData image = WhiteImage();
+            BrushTool tool = Press(image, BrushType.OldPen, new Point(10, 45));
+            // A slow start, then fast moves: the speed of each move is its own.
+            System.Threading.Thread.Sleep(300);
+            for (int x = 20; x <= 110; x += 15)
+            {
+                tool.MouseMove(new Point(x, 45), new Point(x, 45));
+                System.Threading.Thread.Sleep(1);
+            }
+
+            Assert.InRange(Enumerable.Range(0, 90).Count(y => image.PreviewSurface.Pixels[y * 120 + 105] != White), 1, 4);
+        }
     }
 }

@@ -5,7 +5,7 @@ namespace Gallatia.Brushes
 {
     public class PaintBrush : ProceduralBrush, IColorBrush, IHardnessBrush, ISizeBrush
     {
-        private static double _size = 10;
+        private double _size = 10;
 
         private SolidColorBrush _brushColor;
 

@@ -427,6 +427,8 @@ namespace Gallatia.Dialogs
             {
                 textInfo.Visibility = Visibility.Collapsed;
                 textAuthor.Text = " ";
+                panelPhotoDetails.Visibility = Visibility.Collapsed;
+                return;
             }
 
             panelPhotoDetails.Visibility = Visibility.Visible;

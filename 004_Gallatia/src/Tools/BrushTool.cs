@@ -185,6 +185,7 @@ namespace Gallatia.Tools
             DateTime now = System.DateTime.Now;
             double msec = (now - _lastUpdate).TotalMilliseconds;
             if (msec == 0) return;
+            _lastUpdate = now;
 
             double dx = point.X - _oldPos.X;
             double dy = point.Y - _oldPos.Y;
@@ -197,7 +198,7 @@ namespace Gallatia.Tools
             else
             {
                 // Split move into multiple pieces so that brush can react more easily
-                for (int k = 1; k < split; k++)
+                for (int k = 1; k <= split; k++)
                 {
                     _currentBrush.Stroke(_oldPos.X + dx * k / split, _oldPos.Y + dy * k / split, msec / split);
                 }
