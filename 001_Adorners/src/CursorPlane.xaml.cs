@@ -155,6 +155,7 @@ namespace Adorners
 
             if (_currentCursor != null)
                 _currentCursor.Visibility = Visibility.Visible;
+            UpdateSize();
 
             _systemCursorElement.Cursor = sysCursor;
         }
