@@ -75,7 +75,6 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
             float bumpAmount = (float)Strength;
             float bumpRadius = (float)Radius;
-            double timeScale = Radius * 8.0;
 
             var center = Center;
             int imageCenterX = (int)(center.X * width);
@@ -85,8 +84,6 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             normalizationFactorX = 1.0f / width;
 
             normalizationFactorY = (float)(1.0 / (height * AspectRatio));
-
-            var dt1 = DateTime.Now;
 
             for (int y = 0; y < height; y++)
             {
@@ -171,9 +168,6 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                     pos++;
                 }
             }
-
-            var dt2 = DateTime.Now;
-            double tms = (dt2 - dt1).TotalMilliseconds;
 
             if (progressCallback != null)
             {

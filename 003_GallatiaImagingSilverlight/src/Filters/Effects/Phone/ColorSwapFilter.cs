@@ -85,7 +85,6 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 				int r = (byte)(sourcePixel >> 16);
 				int g = (byte)(sourcePixel >> 8);
 				int b = (byte)sourcePixel;
-				int gray = (r * 6966 + g * 23436 + b * 2366) >> 15;
 
 				int max, min, h, d;
 				if (r > g)

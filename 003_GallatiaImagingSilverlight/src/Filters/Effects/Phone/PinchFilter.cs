@@ -81,7 +81,6 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             float strength = (float)Strength;
 
             float rad = (float)Radius;
-            double waveScale = Radius * 8;
 
 
 
@@ -97,8 +96,6 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             float ilen = 1 / (float)w;
             float iaspectRatio = 1 / (float)(h * AspectRatio);
 
-
-            DateTime startTime = DateTime.Now;
 
             for (int py = 0; py < h; py++)
             {
@@ -178,8 +175,6 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                 }
             }
 
-
-            double t = (DateTime.Now - startTime).TotalMilliseconds;
 
             if (progressCallback != null)
                 progressCallback(UserInterface, 100, null);

@@ -57,7 +57,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             int height = result.Height;
             int index = 0;
             int x, y, x1, y1;
-            float adjuster, amount, stepdegree, empty;
+            float adjuster, amount, stepdegree;
             int a, r, g, k;
             float s;
             int sx, sy;
@@ -74,7 +74,6 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             // Speed 0.5 gives amount 0.1 and a step of 0.1/31, so s runs 1, 1.0032, … up to 1.1,
             // 32 samples. With Speed 0 all 32 samples are the pixel itself.
             stepdegree = (amount * 1f) / 31;
-            empty = amount + 1;
 
             for( sy = 0; sy < height; sy++ ) {
                 if( progressCallback != null && sy % 32 == 0 ) {
