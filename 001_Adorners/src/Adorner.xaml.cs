@@ -122,7 +122,6 @@ namespace Adorners
 
 		private double _y;
 		private double _angle;
-		private const double PI = 3.141592653589793;
 		private int _overThumbCurrently;
 		private Dictionary<Thumb, DragData> _dragData = new Dictionary<Thumb, DragData>();
 		private IAdornedObject _adornedObject;
@@ -197,18 +196,18 @@ namespace Adorners
 		{
 			double dx = data.RotateIsLeft ?  centerX : -centerX;
 			double dy = data.RotateIsTop  ?  centerY : -centerY;
-			double angle = Math.Atan2(dx, dy) - PI; // cursor angle to the center of rotation
+			double angle = Math.Atan2(dx, dy) - Math.PI; // cursor angle to the center of rotation
 			return angle;
 		}
 
 		private double RadFromDeg(double angle)
 		{
-			return angle * PI / 180;
+			return angle * Math.PI / 180;
 		}
 
 		private double DegFromRad(double angle)
 		{
-			return angle *180 / PI;
+			return angle *180 / Math.PI;
 		}
 
 		private void thumb_MouseMove(object sender, MouseEventArgs e)
@@ -455,9 +454,9 @@ namespace Adorners
 		}
 	#endregion
 	#region Setters
-		public void SetAdornedObject(IAdornedObject notify)
+		public void SetAdornedObject(IAdornedObject adornedObject)
 		{
-			_adornedObject = notify;
+			_adornedObject = adornedObject;
 			_x = _adornedObject.X;
 			_y = _adornedObject.Y;
 			_angle = _adornedObject.Angle;
