@@ -32,11 +32,11 @@ namespace Gallatia.Imaging
         public virtual IBitmap CreateThumbnail(int boundingWidth, int boundingHeight)
         {
             var scale = (double)boundingWidth / (double)_width;
-            var testHeight = (double)boundingHeight / (double)_height;
+            var heightScale = (double)boundingHeight / (double)_height;
 
-            if (scale > testHeight)
+            if (scale > heightScale)
             {
-                scale = testHeight;
+                scale = heightScale;
             }
 
             var thumbnail = new GenericBitmap((int)(_width * scale), (int)(_height * scale));

@@ -5,8 +5,6 @@ namespace Gallatia.Imaging
         OK,
         Cancel,
         StartPreview,
-        StopPreview,
-        Ok = OK,
-        CancelButton = Cancel
+        StopPreview
     }
 }

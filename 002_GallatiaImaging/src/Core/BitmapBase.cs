@@ -19,11 +19,11 @@ namespace Gallatia.Imaging.Core
         public IBitmap CreateThumbnail(int boundingWidth, int boundingHeight)
         {
             var scale = (double)boundingWidth / (double)Width;
-            var testHeight = (double)boundingHeight / (double)Height;
+            var heightScale = (double)boundingHeight / (double)Height;
 
-            if (scale > testHeight)
+            if (scale > heightScale)
             {
-                scale = testHeight;
+                scale = heightScale;
             }
 
             IBitmap thumbnail = Create((int)(Width * scale), (int)(Height * scale));
