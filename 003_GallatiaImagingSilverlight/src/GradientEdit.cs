@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using Gallatia.Imaging.Gradients;
 using System.Collections.Generic;
 
 namespace Gallatia.Imaging.Silverlight {

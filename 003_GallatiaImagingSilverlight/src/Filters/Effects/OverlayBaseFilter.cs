@@ -10,7 +10,6 @@ using System.Windows.Resources;
 using Gallatia.Imaging.FilterProperties;
 using Gallatia.Imaging.Filters;
 using Gallatia.Imaging.Filters.Effects;
-using Gallatia.Imaging.Filters.Effects.Casual;
 using Gallatia.Imaging.Silverlight.Utilities;
 
 namespace Gallatia.Imaging.Silverlight.Filters.Effects

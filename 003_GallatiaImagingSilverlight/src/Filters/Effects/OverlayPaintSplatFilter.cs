@@ -6,7 +6,6 @@ using Gallatia.Imaging.FilterProperties;
 using Gallatia.Imaging.Filters;
 using Gallatia.Imaging.Silverlight.Utilities;
 using Gallatia.Imaging.Filters.Effects;
-using Gallatia.Imaging.Filters.Effects.Casual;
 
 namespace Gallatia.Imaging.Silverlight.Filters.Effects
 {

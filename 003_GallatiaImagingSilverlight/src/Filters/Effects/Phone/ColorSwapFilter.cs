@@ -3,7 +3,6 @@ using System.Windows.Media;
 using Gallatia.Imaging;
 using Gallatia.Imaging.FilterProperties;
 using Gallatia.Imaging.Silverlight.Utilities;
-using Gallatia.Imaging.UndoTasks;
 
 namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Gallatia.Imaging;
-using Gallatia.Imaging.Attributes;
 using Gallatia.Imaging.FilterProperties;
 
 namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
