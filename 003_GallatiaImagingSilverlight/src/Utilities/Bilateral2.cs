@@ -388,7 +388,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                     break;
 
                 case 2:
-                    Double exp0 = (Double)Math.Exp(-q);
+                    Double exp0 = Math.Exp(-q);
                     Double rk2 = -(expon2 - 1.0f) / (2.0f * q * expon);
                     Double k2 = -2.0f * (-1.0f + 3.0f * exp0 - 3.0f * exp0 * exp0 + exp0 * exp0 * exp0) / (3.0f * exp0 + 1.0f + 3 * exp0 * exp0 + exp0 * exp0 * exp0);
                     a0 = k2;

@@ -54,7 +54,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities {
                     ba = ia & 255;
                     ba = (ba * ib) >> 8;
                     if (a == 255) {
-                        bottomLayer[i] = (int)(r | (ra << 16) | (ga << 8) | ba);
+                        bottomLayer[i] = r | (ra << 16) | (ga << 8) | ba;
                     } else {
                         a = 255 - a;
                         bottomLayer[i] = r |
@@ -95,7 +95,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities {
                         ba = 255;
                     }
                     if (a == 255) {
-                        bottomLayer[i] = (int)(r | (ra << 16) | (ga << 8) | ba);
+                        bottomLayer[i] = r | (ra << 16) | (ga << 8) | ba;
                     } else {
                         bottomLayer[i] = r |
                                    (ir + (((ra - ir) * a * 0x8081) >> 23)) << 16 |
@@ -134,7 +134,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities {
                     ba = c.B;
 
                     if (a == 255) {
-                        bottomLayer[i] = (int)(r | (ra << 16) | (ga << 8) | ba);
+                        bottomLayer[i] = r | (ra << 16) | (ga << 8) | ba;
                     } else {
                         ra = (ra * a * 0x8081) >> 23;
                         ga = (ga * a * 0x8081) >> 23;
@@ -215,7 +215,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities {
                     }
 
                     if (a == 255) {
-                        bottomLayer[i] = (int)(r | (ir << 16) | (ig << 8) | ib);
+                        bottomLayer[i] = r | (ir << 16) | (ig << 8) | ib;
                     } else {
                         ra = (ra * a * 0x8081) >> 23;
                         ga = (ga * a * 0x8081) >> 23;

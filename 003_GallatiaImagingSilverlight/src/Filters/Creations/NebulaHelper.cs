@@ -117,7 +117,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Creations
 					if (starProb > 0 && rand.Next(starProb) == 0)
 					{
 						uint st = (uint)(64 + rand.Next(64));
-						Utilities.DrawingHelper.AlphaBlendNormalOnPremultiplied(pixels, i, (int)(uint)st, (st << 16) + st, st);
+						Utilities.DrawingHelper.AlphaBlendNormalOnPremultiplied(pixels, i, (int)st, (st << 16) + st, st);
 					}
 					i++;
 				}

@@ -189,7 +189,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             int v;
             for (int i = 0; i < 256; ++i)
             {
-                v = PixelUtils.CombinePixels(unchecked((int)0xFF000000) | (i << 16) | (i << 8) | i, color, 14);
+                v = PixelUtils.CombinePixels(unchecked((int)0xFF000000) | (i << 16) | (i << 8) | i, color, PixelUtils.Overlay);
                 lut[i << 2] = (byte)(v >> 16);
                 lut[(i << 2) + 1] = (byte)(v >> 8);
                 lut[(i << 2) + 2] = (byte)v;

@@ -178,7 +178,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
             for (int i = 0; i < 256; i++)
             {
-                int n = PixelUtils.CombinePixels(unchecked((int)0xff000000) | i << 16 | i << 8 | i, filterColor, 14);
+                int n = PixelUtils.CombinePixels(unchecked((int)0xff000000) | i << 16 | i << 8 | i, filterColor, PixelUtils.Overlay);
                 lut[i << 2] = (byte) ((n >> 16) & 0xff);
                 lut[(i << 2) + 1] = (byte) ((n >> 8) & 0xff);
                 lut[(i << 2) + 2] = (byte) (n & 0xff);
