@@ -16,12 +16,12 @@ namespace Gallatia.Imaging.Silverlight.Utilities
 
         public static int AlphaBlendOnOpaque(int sa, int sr, int sg, int sb, int destPixel)
         {
-            int da = (destPixel >> 16) & 0xFF;
+            int dr = (destPixel >> 16) & 0xFF;
             int dg = (destPixel >> 8) & 0xFF;
             int db = (destPixel) & 0xFF;
 
             destPixel = unchecked((int)0xff000000) |
-                sr + precompAlpha[da] << 16 |
+                sr + precompAlpha[dr] << 16 |
                 sg + precompAlpha[dg] << 8 |
                 sb + precompAlpha[db];
             return destPixel;
@@ -180,7 +180,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities
 
         public static void DrawLineAlphaBlendOnOpaque(int[] pixels, int pixelWidth, int pixelHeight, int x1, int y1, int x2, int y2, int saMultipliedComplement, int sr, int sg, int sb)
         {
-            int da, dr, dg, db;
+            int dr, dg, db;
             int dx = x2 - x1;
             int dy = y2 - y1;
             int adx, ady, pdx, pdy, ex, ey, a, n, px, py;
@@ -193,11 +193,11 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                 {
                     py = (ey >> 8) * pixelWidth + x1;
                     int dp = pixels[py];
-                    da = (dp >> 16) & 0xFF;
+                    dr = (dp >> 16) & 0xFF;
                     dg = (dp >> 8) & 0xFF;
                     db = (dp) & 0xFF;
                     pixels[py] = unchecked((int)0xff000000) |
-                        sr + (da * saMultipliedComplement >> 23) << 16 |
+                        sr + (dr * saMultipliedComplement >> 23) << 16 |
                         sg + (dg * saMultipliedComplement >> 23) << 8 |
                         sb + (db * saMultipliedComplement >> 23);
                     x1 += pdx;
@@ -212,11 +212,11 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                 for (a = 0; a < ady; a++)
                 {
                     int dp = pixels[px >> 8];
-                    da = (dp >> 16) & 0xFF;
+                    dr = (dp >> 16) & 0xFF;
                     dg = (dp >> 8) & 0xFF;
                     db = (dp) & 0xFF;
                     pixels[px >> 8] = unchecked((int)0xff000000) |
-                        sr + (da * saMultipliedComplement >> 23) << 16 |
+                        sr + (dr * saMultipliedComplement >> 23) << 16 |
                         sg + (dg * saMultipliedComplement >> 23) << 8 |
                         sb + (db * saMultipliedComplement >> 23);
                     px += n;

@@ -28,11 +28,11 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                         else
                             factorY = row * width;
 
-                        int xxx = 3 * (i + radiusY) + radiusX;
+                        int kernelRowCenter = 3 * (i + radiusY) + radiusX;
 
                         for (int j = -radiusX; j <= radiusX; j++)
                         {
-                            int vx = kx[xxx + j];
+                            int vx = kx[kernelRowCenter + j];
                             if (vx != 0)
                             {
                                 int x = col + j;
@@ -45,7 +45,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                                 totalGx += val2;
                                 totalNGx -= val2;
                             }
-                            int vy = ky[xxx + j];
+                            int vy = ky[kernelRowCenter + j];
                             if (vy != 0)
                             {
                                 int x = col + j;

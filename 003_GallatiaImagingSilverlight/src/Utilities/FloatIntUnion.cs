@@ -12,6 +12,6 @@ namespace Gallatia.Imaging.Silverlight.Utilities
         public float f;
 
         [FieldOffset(0)]
-        public int tmp;
+        public int bits;
     }
 }

@@ -15,7 +15,7 @@ namespace Gallatia.Imaging.Silverlight.Utilities
         #region Methods
 
         /// <summary>
-        /// The line on u.tmp gives a first estimate of 1/sqrt(z), and one Newton step on u.f
+        /// The line on u.bits gives a first estimate of 1/sqrt(z), and one Newton step on u.f
         /// refines it; multiplying by z then gives sqrt(z). Zero is returned directly.
         /// </summary>
         public static float SqrtFast(float z)
@@ -25,10 +25,10 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                 return 0;
             }
             FloatIntUnion u;
-            u.tmp = 0;
+            u.bits = 0;
             float xhalf = 0.5f * z;
             u.f = z;
-            u.tmp = 0x5f375a86 - (u.tmp >> 1);
+            u.bits = 0x5f375a86 - (u.bits >> 1);
             u.f = u.f * (1.5f - xhalf * u.f * u.f);
             return u.f * z;
         }
@@ -226,9 +226,9 @@ namespace Gallatia.Imaging.Silverlight.Utilities
 
         /// <summary>
         /// Samples at a fractional position by blending red, green and blue of the four nearest
-        /// pixels; alpha is always 0xff. Coordinates are clamped into the image. left holds the
-        /// next column and right the next row, and each falls back to the same pixel at the last
-        /// column or row. Example: red 100 at x = 1 and 200 at x = 2 give 125 at x = 1.25.
+        /// pixels; alpha is always 0xff. Coordinates are clamped into the image. The next column
+        /// and the next row each fall back to the same pixel at the last column or row.
+        /// Example: red 100 at x = 1 and 200 at x = 2 give 125 at x = 1.25.
         /// </summary>
         public static int GetPixelBilinear(int[] pixels, int width, int height, float x, float y)
         {
@@ -244,19 +244,19 @@ namespace Gallatia.Imaging.Silverlight.Utilities
             int yy = (int)y;
             float xw = x - xx;
             float yw = y - yy;
-            int left = xx + 1;
-            int right = yy + 1;
-            if (right >= height)
-                right = yy;
-            if (left >= width)
-                left = xx;
+            int nextX = xx + 1;
+            int nextY = yy + 1;
+            if (nextY >= height)
+                nextY = yy;
+            if (nextX >= width)
+                nextX = xx;
 
 
             int c = pixels[yy * width + xx];
-            int m = pixels[yy * width + left];
+            int m = pixels[yy * width + nextX];
 
-            int p = pixels[right * width + xx];
-            int p2 = pixels[right * width + left];
+            int p = pixels[nextY * width + xx];
+            int p2 = pixels[nextY * width + nextX];
 
             float alpha = ((byte)(c >> 16)) + xw * (((byte)(m >> 16)) - ((byte)(c >> 16)));
             float beta = ((byte)(p >> 16)) + xw * (((byte)(p2 >> 16)) - ((byte)(p >> 16)));

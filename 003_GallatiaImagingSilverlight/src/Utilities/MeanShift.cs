@@ -81,8 +81,8 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                         float sumu = 0;
                         float sumv = 0;
 
-                        float sumx = 0;
-                        float sumxy = 0;
+                        float sumPosX = 0;
+                        float sumPosY = 0;
                         int count = 0;
 
                         // Neighbours lie in a disc of spatialRadius around the current centre,
@@ -117,14 +117,14 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                                 sumu += u2;
                                 sumv += v2;
 
-                                sumx += 0 + xpc;
-                                sumxy += 0 + ypc;
+                                sumPosX += 0 + xpc;
+                                sumPosY += 0 + ypc;
 
                                 count++;
                             }
                         }
 
-                        float factor = (float)(1 / (float)count);
+                        float factor = 1 / (float)count;
                         cy = (sumy * factor);
                         cu = (sumu * factor);
                         cv = (sumv * factor);
@@ -132,8 +132,8 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                         // The centre moves to the rounded mean position. Iteration stops once the
                         // squared change in position plus colour is at most 3, or after 100
                         // rounds.
-                        hx = (int)(((sumx * factor)) + 0.5);
-                        hy = (int)(((sumxy * factor)) + 0.5);
+                        hx = (int)(((sumPosX * factor)) + 0.5);
+                        hy = (int)(((sumPosY * factor)) + 0.5);
                         int dxh = hx - px;
                         int dyh = hy - py;
                         float dcy = cy - previousCy;
@@ -145,13 +145,13 @@ namespace Gallatia.Imaging.Silverlight.Utilities
                     } while (d > 3f && numIters < 100);
                     // Converts the mean luma and chroma back to red, green and blue, rounded and kept
                     // in 0..255, with alpha set to 0xff.
-                    int pixel = (int)(cy + 0.9563f * cu + 0.621f * cv + 0.5f);
+                    int r = (int)(cy + 0.9563f * cu + 0.621f * cv + 0.5f);
                     int g = (int)(cy - 0.2721f * cu - 0.6473f * cv + 0.5f);
                     int b = (int)(cy - 1.107f * cu + 1.7046f * cv + 0.5f);
-                    if (pixel < 0) pixel = 0; else if (pixel > 255) pixel = 255;
+                    if (r < 0) r = 0; else if (r > 255) r = 255;
                     if (g < 0) g = 0; else if (g > 255) g = 255;
                     if (b < 0) b = 0; else if (b > 255) b = 255;
-                    pixels[index >> 2] = unchecked((int)0xff000000) | pixel << 16 | g << 8 | b;
+                    pixels[index >> 2] = unchecked((int)0xff000000) | r << 16 | g << 8 | b;
                 }
             }
         }
