@@ -6,9 +6,9 @@ using Gallatia.Imaging.Silverlight.Utilities;
     
 namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 {
-	public class ContrastNormalizeFilter_TYPICALLY_USELESS : SilverlightFilter
+	public class ContrastNormalizeFilter : SilverlightFilter
 	{
-		public ContrastNormalizeFilter_TYPICALLY_USELESS()
+		public ContrastNormalizeFilter()
 			: base(null)
 		{
 			TitlePaintEffect = "paint orig";
