@@ -9,10 +9,10 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
         private int[] cacheFast;
         private byte[] cachedNoise;
         private int[] cacheSingleMedian;
-        private int noiseZ = -0x7fffffff - 1;
-        private int noiseN = -0x7fffffff - 1;
-        private int noiseWidth = -0x7fffffff - 1;
-        private int noiseHeight = -0x7fffffff - 1;
+        private int noiseZ = int.MinValue;
+        private int noiseN = int.MinValue;
+        private int noiseWidth = int.MinValue;
+        private int noiseHeight = int.MinValue;
         private int _lastSingleMedianRadius = -40000;
         private int[] _tempArray;
         private int[] cacheBlurSingle4;

@@ -58,7 +58,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 					g = (pixel >> 8) & 255;
 					b = pixel & 255;
 
-					pixel = (uint)0xff000000 | ((filmR + (r * (255 - colorFilmOpacity) * 32897 >> 23)) << 16) | ((filmG + (g * (255 - colorFilmOpacity) * 32897 >> 23)) << 8) | (filmB + (b * (255 - colorFilmOpacity) * 32897 >> 23));
+					pixel = 0xff000000 | ((filmR + (r * (255 - colorFilmOpacity) * 32897 >> 23)) << 16) | ((filmG + (g * (255 - colorFilmOpacity) * 32897 >> 23)) << 8) | (filmB + (b * (255 - colorFilmOpacity) * 32897 >> 23));
 					target[i] = (int)pixel;
 				}
 			}

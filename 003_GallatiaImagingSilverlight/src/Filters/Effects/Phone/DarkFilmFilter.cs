@@ -28,11 +28,11 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
         /// Work bench filter color
         /// </summary>
         private Color _color;
-        [ColorProperty(Name = "Overlay", DisplayOrder = 1, DefaultValue = (uint)0xFF000000, Info = "")]  
+        [ColorProperty(Name = "Overlay", DisplayOrder = 1, DefaultValue = 0xFF000000, Info = "")]  
         public Color FilterColor
         {
             get { return _color; }
-            set { _color = value; _filterColor = (uint)ColorHelper.UIntFromColor(_color); }
+            set { _color = value; _filterColor = ColorHelper.UIntFromColor(_color); }
         }
         
         #region Constructor

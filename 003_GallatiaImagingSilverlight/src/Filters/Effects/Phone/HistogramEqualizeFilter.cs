@@ -299,7 +299,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                     progressCallback(UserInterface, 50 + i * 50 / length, null);
 
                 int rgb = pixels[i];
-                int a = ((int)rgb) & (unchecked((int)0xff000000));
+                int a = rgb & (unchecked((int)0xff000000));
                 int r = (byte)(rgb >> 16);
                 int g = (byte)(rgb >> 8);
                 int b = (byte)(rgb);

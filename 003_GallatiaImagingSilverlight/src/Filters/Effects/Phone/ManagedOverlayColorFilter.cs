@@ -34,7 +34,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
         
 		[ColorProperty(Name = "Tint",
 			DisplayOrder = 1,
-			DefaultValue = 4294967295,
+			DefaultValue = 0xFFFFFFFF,
 			Info = "")]
 		public Color FilterColor {
 			get {

@@ -107,10 +107,10 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
             int x = 0, y = 0;
 
-            if (!HasCachedNoise((int)w, (int)h, (int)time, (int)Quality) && progressCallback != null)
+            if (!HasCachedNoise(w, h, (int)time, (int)Quality) && progressCallback != null)
                 progressCallback(UserInterface, 100, _progressData);
 
-            byte[] noise = GetCachedNoise((int)w, (int)h, (int)time, (int)Quality, progressCallback);
+            byte[] noise = GetCachedNoise(w, h, (int)time, (int)Quality, progressCallback);
 
 
             if (noise == null)

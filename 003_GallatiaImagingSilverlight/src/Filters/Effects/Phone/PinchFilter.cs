@@ -123,7 +123,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                         if (wave < 0)
                             wave = -wave;
 
-                        float diff = (float)(1 - len / (wave + 0.000001f));
+                        float diff = 1 - len / (wave + 0.000001f);
                         if (diff < 0)
                             diff = 0;
                         else if (diff > 1)
@@ -183,7 +183,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
         }
 
 
-        public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progrcessCallback)
+        public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progressCallback)
         {
             DrawingHelper.Fill(result, (int)color);
             return result;

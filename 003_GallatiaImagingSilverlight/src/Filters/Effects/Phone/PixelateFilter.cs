@@ -96,7 +96,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
                     {   // blocks
                         int x2;
-                        int yy = (int)(y / bs);
+                        int yy = y / bs;
 
                         int y2 = yy * bs + delta;
                         if (y2 >= h) y2 = h - 1;

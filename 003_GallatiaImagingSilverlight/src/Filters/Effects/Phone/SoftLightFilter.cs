@@ -124,7 +124,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
 
 
-                bg[i] = ((int)a1) << 24 | (((int)r1) << 16) | (((int)g1) << 8) | ((int)b1);
+                bg[i] = ((int)a1) << 24 | (r1 << 16) | (g1 << 8) | b1;
 
 
             }

@@ -214,8 +214,8 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             int i = 0;
             for (int row = 0; row < rows; row++) {
                 for (int col = 0; col < cols; col++) {
-                    intermediate.xGrid[i] = (float)ImageMath.Lerp(t, xGrid[i], destination.xGrid[i]);
-                    intermediate.yGrid[i] = (float)ImageMath.Lerp(t, yGrid[i], destination.yGrid[i]);
+                    intermediate.xGrid[i] = ImageMath.Lerp(t, xGrid[i], destination.xGrid[i]);
+                    intermediate.yGrid[i] = ImageMath.Lerp(t, yGrid[i], destination.yGrid[i]);
                     i++;
                 }
             }
