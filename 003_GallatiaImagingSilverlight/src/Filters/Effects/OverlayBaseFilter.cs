@@ -262,9 +262,9 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects
 				return result;
 			}
 
-			public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progrcessCallback)
+			public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progressCallback)
 			{
-				return Apply(bitmap, result, progrcessCallback);
+				return Apply(bitmap, result, progressCallback);
 			}
 
 			public override bool ChangesImageDimensions

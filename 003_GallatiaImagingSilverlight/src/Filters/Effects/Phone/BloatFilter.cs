@@ -177,7 +177,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             return result;
         }
 
-        public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progrcessCallback)
+        public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progressCallback)
         {
             Utilities.DrawingHelper.Fill(result, (int)color);
             return result;

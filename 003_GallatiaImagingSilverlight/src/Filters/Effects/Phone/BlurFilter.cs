@@ -56,12 +56,11 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
         public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progressCallback)
         {
-            var pixelsSrc = result.Pixels;
-            int len = pixelsSrc.Length;
-            uint c = color;
+            var pixels = result.Pixels;
+            int len = pixels.Length;
             for (int i = 0; i < len; i++)
             {
-                pixelsSrc[i] = (int)c;
+                pixels[i] = (int)color;
             }
 
             return result;

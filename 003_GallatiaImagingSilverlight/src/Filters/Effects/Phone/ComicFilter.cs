@@ -43,7 +43,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 			int[] target = result.Pixels;
 			int[] source = bitmap.Pixels;
 
-			int[] edgesBlurred = CachedFastBlur(source, target, result.Width, result.Height, (int)Radius, progressCallback);
+			int[] blurred = CachedFastBlur(source, target, result.Width, result.Height, (int)Radius, progressCallback);
 
 			int shade = (int)(Amount * 256.0);
 
@@ -57,7 +57,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 				if (progressCallback != null && i % 2048 == 0)
 					progressCallback(UserInterface, (float)(i * 100 / count), null);
 
-				int blur = edgesBlurred[i];
+				int blur = blurred[i];
 				byte a = (byte)(blur >> 24);
 				int r = (byte)(blur >> 16);
 				int g = (byte)(blur >> 8);
@@ -71,10 +71,10 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 				if (sG < g) g = sG;
 				if (sB < b) b = sB;
 
-				var say = 256 - (byte)(target[i] >> 8);
-				r = r * say >> 8;
-				g = g * say >> 8;
-				b = b * say >> 8;
+				var inverseEdge = 256 - (byte)(target[i] >> 8);
+				r = r * inverseEdge >> 8;
+				g = g * inverseEdge >> 8;
+				b = b * inverseEdge >> 8;
 
 				r = sR + (((r - sR) * shade) >> 8);
 				g = sG + (((g - sG) * shade) >> 8);

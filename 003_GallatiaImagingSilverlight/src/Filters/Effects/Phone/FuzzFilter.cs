@@ -70,7 +70,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            float sss = (float)(Shake) / (float)width;                        
+            float shakeScale = (float)(Shake) / (float)width;                        
 
             int yi = 0;
 
@@ -90,10 +90,10 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                     xComponent -= 128;
                     yComponent -= 128;
 
-                    float xi = (float)xComponent * sss;
-                    float yi2 = (float)yComponent * sss;
+                    float offsetX = (float)xComponent * shakeScale;
+                    float offsetY = (float)yComponent * shakeScale;
 
-                    resultPixels[yi++] = ImageMath.GetPixelBilinear(srcPixels, width, height, (float)x + xi, (float)y + yi2);
+                    resultPixels[yi++] = ImageMath.GetPixelBilinear(srcPixels, width, height, (float)x + offsetX, (float)y + offsetY);
                 }
             }
 

@@ -75,9 +75,9 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             result.Bitmap.Invalidate();
         }
 
-        public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progrcessCallback)
+        public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progressCallback)
         {
-            return Apply(bitmap, result, progrcessCallback);
+            return Apply(bitmap, result, progressCallback);
         }
 
         public override bool ChangesImageDimensions

@@ -74,8 +74,8 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
         public override BitmapBase Apply(BitmapBase bitmap, BitmapBase result, ProgressHandler progressCallback)
         {
             int[] pixels = bitmap.Pixels;
-            int[] pixels2 = result.Pixels;
-            int totalPixels = pixels2.Length;
+            int[] resultPixels = result.Pixels;
+            int totalPixels = resultPixels.Length;
             int amount = (int)(Amount * 256);
             for (int k = 0; k < totalPixels; k++)
             {
@@ -83,22 +83,22 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                 {
                     progressCallback(UserInterface, (k * 100) / totalPixels, null);
                 }
-                int ss = pixels[k];
-                int alpha = (byte)(ss >> 24);
-                int redGrad = (byte)(ss >> 16);
-                int greenGrad = (byte)(ss >> 8);
-                int blueGrad = (byte)(ss);
+                int imagePixel = pixels[k];
+                int alpha = (byte)(imagePixel >> 24);
+                int red = (byte)(imagePixel >> 16);
+                int green = (byte)(imagePixel >> 8);
+                int blue = (byte)(imagePixel);
 
-                int ss2 = pixels2[k];
-                int redImg2 = (byte)(ss2 >> 16);
-                int greenImg2 = (byte)(ss2 >> 8);
-                int blueImg2 = (byte)(ss2);
+                int gradientPixel = resultPixels[k];
+                int gradientRed = (byte)(gradientPixel >> 16);
+                int gradientGreen = (byte)(gradientPixel >> 8);
+                int gradientBlue = (byte)(gradientPixel);
 
-                redGrad = ((redImg2 * amount) >> 8) + ((redGrad * (256 - amount)) >> 8);
-                greenGrad = ((greenImg2 * amount) >> 8) + ((greenGrad * (256 - amount)) >> 8);
-                blueGrad = ((blueImg2 * amount) >> 8) + ((blueGrad * (256 - amount)) >> 8);
+                red = ((gradientRed * amount) >> 8) + ((red * (256 - amount)) >> 8);
+                green = ((gradientGreen * amount) >> 8) + ((green * (256 - amount)) >> 8);
+                blue = ((gradientBlue * amount) >> 8) + ((blue * (256 - amount)) >> 8);
 
-                pixels2[k] = ((alpha << 24) | redGrad << 16 | greenGrad << 8 | blueGrad);
+                resultPixels[k] = ((alpha << 24) | red << 16 | green << 8 | blue);
 
             }
             //stop callback

@@ -278,9 +278,9 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 				byte r = (byte)(color >> 16);
 				byte g = (byte)(color >> 8);
 				byte b = (byte)(color);
-				int ii = (r * 6966 + g * 23436 + b * 2366) >> 15;
+				int gray = (r * 6966 + g * 23436 + b * 2366) >> 15;
 
-                dst[i] = (a << 24) | (data[ii] & 0xffffff);
+                dst[i] = (a << 24) | (data[gray] & 0xffffff);
             }
             if (progressCallback != null)
                 progressCallback(UserInterface, 100, null);

@@ -162,7 +162,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             int[] oneLineGradient = _oneLine.Pixels;
 
             int count = outPixels.Length;
-            int a = (int)(Amount * 256.0);
+            int amount = (int)(Amount * 256.0);
 
             for (int i = 0; i < count; i++)
             {
@@ -170,28 +170,28 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                     progressCallback(UserInterface, i * 100 / count, null);
 
                 int rgb = inPixels[i];
-                int r1 = (byte)(rgb >> 24);
-                int g1 = (byte)(rgb >> 16);
-                int b1 = (byte)(rgb >> 8);
-                int b = (byte)rgb;
-                int index = (6966 * g1 + 23436 * b1 + 2366 * b) >> 15;
+                int alpha = (byte)(rgb >> 24);
+                int red = (byte)(rgb >> 16);
+                int green = (byte)(rgb >> 8);
+                int blue = (byte)rgb;
+                int index = (6966 * red + 23436 * green + 2366 * blue) >> 15;
                 int rgb2 = oneLineGradient[index];
 
                 int r2 = (byte)(rgb2 >> 16);
                 int g2 = (byte)(rgb2 >> 8);
                 int b2 = (byte)rgb2;
 
-                int mr = (r2 * a) >> 8;
-                int mg = (g2 * a) >> 8;
-                int mb = (b2 * a) >> 8;
+                int mr = (r2 * amount) >> 8;
+                int mg = (g2 * amount) >> 8;
+                int mb = (b2 * amount) >> 8;
 
-                int nra = 256 - a;
+                int nra = 256 - amount;
 
-                g1 = ((g1 * nra) >> 8) + mr;
-                b1 = ((b1 * nra) >> 8) + mg;
-                b = ((b * nra) >> 8) + mb;
+                red = ((red * nra) >> 8) + mr;
+                green = ((green * nra) >> 8) + mg;
+                blue = ((blue * nra) >> 8) + mb;
 
-                outPixels[i] = (r1 << 24) | (g1 << 16) | (b1 << 8) | b;
+                outPixels[i] = (alpha << 24) | (red << 16) | (green << 8) | blue;
             }
 
             if (progressCallback != null)

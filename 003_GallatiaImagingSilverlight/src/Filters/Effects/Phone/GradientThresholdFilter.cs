@@ -131,13 +131,13 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
         public override BitmapBase Apply(BitmapBase bitmap, BitmapBase result, ProgressHandler progressCallback)
         {
             int[] pixels = bitmap.Pixels;
-            int[] pixels2 = result.Pixels;
+            int[] resultPixels = result.Pixels;
             int[] mask;
 
 
             int width = bitmap.Width;
             int height = bitmap.Height;
-            int TotalPixels = pixels2.Length;
+            int TotalPixels = resultPixels.Length;
             int thresholdvalue = (int)(Threshold * 256);
 
             bool reverse;
@@ -160,10 +160,10 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                 {
                     progressCallback(UserInterface, (k * 100) / TotalPixels, null);
                 }
-                int ss = pixels[k];
-                byte redImg = (byte)(ss >> 16);
-                byte greenImg = (byte)(ss >> 8);
-                byte blueImg = (byte)(ss);
+                int pixel = pixels[k];
+                byte redImg = (byte)(pixel >> 16);
+                byte greenImg = (byte)(pixel >> 8);
+                byte blueImg = (byte)(pixel);
 
                 int value = (redImg * 6966 + greenImg * 23436 + blueImg * 2366) >> 15;
                 if (reverse)
@@ -196,17 +196,16 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                     progressCallback(UserInterface, (k * 100) / TotalPixels, null);
                 }
                 int m = (byte)mask2[k]; //result mask
-                int ss = pixels2[k];
+                int pixel = resultPixels[k];
                 //get alpha
-                int alpha = (byte)(ss >> 24);
-                int redImg2 = (byte)(ss >> 16);
-                int greenImg2 = (byte)(ss >> 8);
-                int blueImg2 = (byte)(ss);
-                int res = m;
-                redImg2 = (redImg2 * res >> 8) + (255 * (256 - res) >> 8);
-                greenImg2 = (greenImg2 * res >> 8) + (255 * (256 - res) >> 8);
-                blueImg2 = (blueImg2 * res >> 8) + (255 * (256 - res) >> 8);
-                pixels2[k] = (alpha << 24 | redImg2 << 16 | greenImg2 << 8 | blueImg2);
+                int alpha = (byte)(pixel >> 24);
+                int redImg2 = (byte)(pixel >> 16);
+                int greenImg2 = (byte)(pixel >> 8);
+                int blueImg2 = (byte)(pixel);
+                redImg2 = (redImg2 * m >> 8) + (255 * (256 - m) >> 8);
+                greenImg2 = (greenImg2 * m >> 8) + (255 * (256 - m) >> 8);
+                blueImg2 = (blueImg2 * m >> 8) + (255 * (256 - m) >> 8);
+                resultPixels[k] = (alpha << 24 | redImg2 << 16 | greenImg2 << 8 | blueImg2);
 
             }
             if (progressCallback != null)

@@ -105,7 +105,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
         public override BitmapBase ApplyOnConstant(BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progressCallback)
         {
-            int[] src = result.Pixels;
+            int[] dst = result.Pixels;
 
             byte mulA = _color.A;
             byte mulR = _color.R;
@@ -113,7 +113,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             byte mulB = _color.B;
 
             // precalc
-            int n = src.Length;
+            int n = dst.Length;
 
 
             byte a = (byte)(color >> 24);
@@ -131,7 +131,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             int rgb = (a << 24) | (r << 16) | (g << 8) | b;
 
             for (int i = 0; i < n; i++)
-                src[i] = rgb;
+                dst[i] = rgb;
 
             return result;
         }

@@ -93,7 +93,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
 
                 // The edge value is read from the green channel (bits 8–15), where the edge
                 // detector put it.
-                int edgePixelR = (byte)(edgePixel >> 8);
+                int edgeStrength = (byte)(edgePixel >> 8);
 
                 int origPixel = inPixels[ i ];
 
@@ -106,15 +106,15 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                 // Example: edge 5 at Intensity 30 gives 5*7680>>8 = 150. With Amount 0.5
                 // (originalInt 128), the blend gives 150 + (105*128>>8) = 202, so each colour is
                 // scaled by 202/256.
-                edgePixelR = edgePixelR * intensityInt >> 8;
+                edgeStrength = edgeStrength * intensityInt >> 8;
 
-                if( edgePixelR > 255 ) edgePixelR = 255;
+                if( edgeStrength > 255 ) edgeStrength = 255;
 
-                edgePixelR = (edgePixelR) + ((255 - (edgePixelR)) * originalInt >> 8);
+                edgeStrength = (edgeStrength) + ((255 - (edgeStrength)) * originalInt >> 8);
 
-                origR = origR * edgePixelR >> 8;
-                origG = origG * edgePixelR >> 8;
-                origB = origB * edgePixelR >> 8;
+                origR = origR * edgeStrength >> 8;
+                origG = origG * edgeStrength >> 8;
+                origB = origB * edgeStrength >> 8;
 
                 // Alpha is copied unchanged from the original pixel.
                 outPixels[ i ] = (origA << 24) | (origR << 16) | (origG << 8) | (origB);
@@ -128,13 +128,13 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
         public override BitmapBase ApplyOnConstant( BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progressCallback )
         {
             // The input is ignored; every result pixel is filled with the given colour.
-            var nullpixels = result.Pixels;
-            int length = nullpixels.Length;
+            var pixels = result.Pixels;
+            int length = pixels.Length;
 
             int colorInt = (int)color;
 
             for( int i = 0; i < length; ++i ) {
-                nullpixels[ i ] = colorInt; }
+                pixels[ i ] = colorInt; }
 
             return result;
         }

@@ -58,7 +58,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             int index = 0;
             int x, y, x1, y1;
             float adjuster, amount, stepdegree;
-            int a, r, g, k;
+            int sample, alphaGreenSum, redBlueSum, k;
             float s;
             int sx, sy;
 
@@ -88,9 +88,9 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                     x1 -= x;
                     y1 -= y;
 
-                    a = 0;
-                    r = 0;
-                    g = 0;
+                    sample = 0;
+                    alphaGreenSum = 0;
+                    redBlueSum = 0;
 
                     for( s = 1f, k = 0; k < 32; s += stepdegree, k++ ) {
                         // Sample positions move outward from the centre and are clamped to the
@@ -108,24 +108,23 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
                         else if( ty >= height ) {
                             ty = height - 1; }
 
-                        a = (inPixels[ tx + width * ty ]);
+                        sample = (inPixels[ tx + width * ty ]);
                         // Masking with 0x00FF00FF keeps two 8-bit channels in separate 16-bit
-                        // lanes: r collects alpha and green, and g collects red and blue.
-                        // Thirty-two samples of 255 sum to 8160, so the lanes never carry into
-                        // each other.
-                        r += (a >> 8) & 0x00FF00FF;
-                        g += (a & 0x00FF00FF);
+                        // lanes. Thirty-two samples of 255 sum to 8160, so the lanes never carry
+                        // into each other.
+                        alphaGreenSum += (sample >> 8) & 0x00FF00FF;
+                        redBlueSum += (sample & 0x00FF00FF);
                     }
 
                     // Shifting by 5 divides the sums by 32. The mask drops bits that spilled below
                     // each lane, and alpha and green shift back into place.
-                    r >>= 5;
-                    r = (r & 0x00FF00FF) << 8;
+                    alphaGreenSum >>= 5;
+                    alphaGreenSum = (alphaGreenSum & 0x00FF00FF) << 8;
 
-                    g >>= 5;
-                    g = (g & 0x00FF00FF);
+                    redBlueSum >>= 5;
+                    redBlueSum = (redBlueSum & 0x00FF00FF);
 
-                    outPixels[ index ] = r|g;
+                    outPixels[ index ] = alphaGreenSum|redBlueSum;
 
                     index++;
                 }
@@ -137,7 +136,7 @@ namespace Gallatia.Imaging.Silverlight.Filters.Effects.Phone
             return result;
         }
 
-        public override BitmapBase ApplyOnConstant( BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progrcessCallback )
+        public override BitmapBase ApplyOnConstant( BitmapBase bitmap, BitmapBase result, uint color, ProgressHandler progressCallback )
         {
             // The input is ignored; the whole result is filled with the given colour.
             DrawingHelper.Fill( result, (int)color );
