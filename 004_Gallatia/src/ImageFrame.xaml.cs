@@ -147,7 +147,7 @@ namespace Gallatia
 
         private void ImageFrame_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (_zoom == 0.0)
+            if (_zoom == ZOOM_FIT_TO_WINDOW)
                 UpdateImageLayout();
         }
 
@@ -158,7 +158,7 @@ namespace Gallatia
             double oldZoom = _actualZoom;
             double width = _currentImage.Width;
             double height = _currentImage.Height;
-            if (_zoom == 0.0)
+            if (_zoom == ZOOM_FIT_TO_WINDOW)
             {
                 double fitZoomToWidth = (this.ActualWidth - 40)/width;
                 double fitZoomToHeight = (this.ActualHeight - 40)/height;
@@ -294,9 +294,9 @@ namespace Gallatia
                         this.imgSelection.Visibility = Visibility.Collapsed;
                         double width = this._currentImage.Width * _actualZoom;
                         double height = this._currentImage.Height * _actualZoom;
-                        RectangleGeometry rect1 = new RectangleGeometry();
-                        rect1.Rect = new Rect(0.0, 0.0, width, height);
-                        this.panelPreview.Clip = rect1;
+                        RectangleGeometry previewClip = new RectangleGeometry();
+                        previewClip.Rect = new Rect(0.0, 0.0, width, height);
+                        this.panelPreview.Clip = previewClip;
                         this.imgMain.Clip = null;
                         GeometryGroup group = new GeometryGroup { FillRule = FillRule.Nonzero }; // Always clip with the same extent as the image. Some layers bigger than the image are placed inclusively somewhere outside the visible area of the image, and not taken out by the application of the selection, thus clipping seems to be the best solution when yet no explicit selection has been made.
                         group.Children.Add(new RectangleGeometry()

@@ -74,7 +74,7 @@ namespace Gallatia
             _mainImage = new ImageData(_screen);
             _mainImage.ImageChanged += new ImageData.ImageChangedHandler(_mainImage_ImageChanged);
             _mainImage.Selection.Changed += new Selection.SelectionChangedHandler(Selection_Changed);
-            imageFrame.Zoom = 0.00;
+            imageFrame.Zoom = ImageFrame.ZOOM_FIT_TO_WINDOW;
             imageFrame.SetImage(_mainImage);
             imageFrame.ToolChanged += new ImageFrame.ToolChangedHandler(imageFrame_ToolChanged);
             imageFrame.PointFramePositionChanged += new ImageFrame.PointFramePositionChangedHandler(imageFrame_PointFramePositionChanged);
@@ -229,11 +229,11 @@ namespace Gallatia
         void UpdateToolbarOnImageChange()
         {
             btnUndo.IsEnabled = _mainImage.CanUndo();
-            ToolTip today = (ToolTip)ToolTipService.GetToolTip(btnUndo);
-            today.Content = "Undo " + _mainImage.GetUndoTitle();
+            ToolTip toolTip = (ToolTip)ToolTipService.GetToolTip(btnUndo);
+            toolTip.Content = "Undo " + _mainImage.GetUndoTitle();
             btnRedo.IsEnabled = _mainImage.CanRedo();
-            today = (ToolTip)ToolTipService.GetToolTip(btnRedo);
-            today.Content = "Redo " + _mainImage.GetRedoTitle();
+            toolTip = (ToolTip)ToolTipService.GetToolTip(btnRedo);
+            toolTip.Content = "Redo " + _mainImage.GetRedoTitle();
         }
 
         #endregion
@@ -525,7 +525,7 @@ namespace Gallatia
             if (!_isInitialized)
                 return;
 
-            imageFrame.Zoom = Double.Parse(((FrameworkElement)(cmbZoom.SelectedItem as ComboBoxItem)).Tag.ToString(), CultureInfo.InvariantCulture);
+            imageFrame.Zoom = Double.Parse((cmbZoom.SelectedItem as ComboBoxItem).Tag.ToString(), CultureInfo.InvariantCulture);
         }
 
         private void btnZoomIn_Click(object sender, RoutedEventArgs e)
@@ -733,7 +733,7 @@ namespace Gallatia
             _mainImage = new ImageData(_screen);
             _mainImage.ImageChanged += new ImageData.ImageChangedHandler(_mainImage_ImageChanged);
             _mainImage.Selection.Changed += new Selection.SelectionChangedHandler(Selection_Changed);
-            imageFrame.Zoom = 0.00;
+            imageFrame.Zoom = ImageFrame.ZOOM_FIT_TO_WINDOW;
             imageFrame.SetImage(_mainImage);
             ZoomToFit();
             UpdateToolbarOnImageChange();
@@ -775,7 +775,7 @@ namespace Gallatia
                         _mainImage = new ImageData(_screen);
                         _mainImage.ImageChanged += new ImageData.ImageChangedHandler(_mainImage_ImageChanged);
                         _mainImage.Selection.Changed += new Selection.SelectionChangedHandler(Selection_Changed);
-                        imageFrame.Zoom = 0.00;
+                        imageFrame.Zoom = ImageFrame.ZOOM_FIT_TO_WINDOW;
                         imageFrame.SetImage(_mainImage);
                         ZoomToFit();
                         UpdateToolbarOnImageChange();
@@ -1223,14 +1223,14 @@ namespace Gallatia
 
         private void btnPastel_Click(object sender, RoutedEventArgs e)
         {
-            PastelSketchFilter filter = (PastelSketchFilter)FilterStore.Get<PastelSketchFilter>();
+            PastelSketchFilter filter = FilterStore.Get<PastelSketchFilter>();
             filter.Init(_mainImage.Width, _mainImage.Height);
             FilterClicked(filter, (UIElement)sender);
         }
 
         private void btnSketch_Click(object sender, RoutedEventArgs e)
         {
-            PencilSketchFilter filter = (PencilSketchFilter)FilterStore.Get<PencilSketchFilter>();
+            PencilSketchFilter filter = FilterStore.Get<PencilSketchFilter>();
             filter.Init(_mainImage.Width, _mainImage.Height);
             FilterClicked(filter, (UIElement)sender);
         }
@@ -1247,7 +1247,7 @@ namespace Gallatia
 
         private void btnBloodSkin_Click(object sender, RoutedEventArgs e)
         {
-            SkinBloodFilter filter = (SkinBloodFilter)FilterStore.Get<SkinBloodFilter>();
+            SkinBloodFilter filter = FilterStore.Get<SkinBloodFilter>();
             filter.Init(_mainImage.Width, _mainImage.Height);
             FilterClicked(filter, (UIElement)sender);
         }
@@ -1313,7 +1313,7 @@ namespace Gallatia
 
         private void btnFurry_Click(object sender, RoutedEventArgs e)
         {
-            BurstFilter filter = (BurstFilter)FilterStore.Get<BurstFilter>();
+            BurstFilter filter = FilterStore.Get<BurstFilter>();
             filter.SetImageSize(_mainImage.Width, _mainImage.Height);
             FilterClicked(filter, (UIElement)sender);
         }
