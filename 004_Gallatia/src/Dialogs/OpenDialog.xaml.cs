@@ -148,13 +148,12 @@ namespace Gallatia.Dialogs
 
         private void panelImagesParent_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            int thumbnailHeight = THUMBNAIL_HEIGHT;
-            int photosPerLineCount = (int)panelImagesParent.ActualHeight / thumbnailHeight;
-            int temp = PHOTOS_PER_LINE * photosPerLineCount;
+            int lineCount = (int)panelImagesParent.ActualHeight / THUMBNAIL_HEIGHT;
+            int photosPerPage = PHOTOS_PER_LINE * lineCount;
 
-            if (temp != _photosPerPage)
+            if (photosPerPage != _photosPerPage)
             {
-                _photosPerPage = temp;
+                _photosPerPage = photosPerPage;
                 PopulateImages();
                 UpdateBackAndNextButtonStates();
             }
